@@ -1,0 +1,25 @@
+using UnityEngine;
+
+namespace Zalritor {
+
+
+    /// <summary>
+    /// In the garage, it reports this object's typeName as the car name to the menu.
+    /// </summary>
+    public class Cosmetic : MonoBehaviour {
+
+        public string typeName = string.Empty;
+
+
+        void Start() {
+            if (Game.s.isInGarage) {
+                object anObject = FindObjectOfType(typeof(MainMenu)) as MainMenu;
+                (anObject as MainMenu).carName = typeName;
+            }
+        }
+
+
+
+    }
+
+}
