@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using System.Linq;
 using UnityEngine.UI;
-using SimpleJSON;
 using UnityEngine.Networking;
 using Terrax;
 
@@ -16,6 +15,7 @@ namespace Zalritor
 
         public static bool isWebBuild;
         public static string phpFolder = "php3"; //.. gameVersions 21 and above are it
+        public static string phpServer = "http://studio-host.example/";
 
         static public string sponsor = "sponsor.example";
         public static string title;
@@ -413,6 +413,10 @@ namespace Zalritor
             if (lines.Count >= 4)
             {
                 phpFolder = lines[3];
+            }
+            if (lines.Count >= 5)
+            {
+                phpServer = lines[4];
             }
 
             print(title + ": " + gameVersion + " : " + displayVersion + " : " + phpFolder);

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Photon;
 using UnityEngine.SceneManagement;
 namespace Zalritor
 {
@@ -177,6 +176,11 @@ namespace Zalritor
 			print ("WARNING: panel is null> " + panel);
 			return;
 		}
+		fromPanel = cPanel;
+		toPanel = panel;
+		toPanel.gameObject.SetActive(true);
+		setSettingsXValue(0);
+		doneAnim();
 	}
 	void setMainXValue(float val)
 	{

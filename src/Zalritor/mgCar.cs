@@ -1119,7 +1119,7 @@ public class mgCar : PlayerEntity
 		{	
 			string m	= "WRONG WAY!" ;
 			if(g.lastInformMsg != m)
-				g.inform (m, 0.5f, Color.red, false);
+				g.StartCoroutine(g.inform (m, 0.5f, Color.red, false));
 		}
 		
 		addHealth(-100, InjuryCause.Suicide);

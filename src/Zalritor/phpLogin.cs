@@ -132,7 +132,7 @@ namespace Zalritor {
 			phpLogin.formServer = "Public";
 			s = this;
 			useIdNet = false;
-			phpPath = "http://studio-host.example/games/"+Game.title+"/"+Game.phpFolder+"/";
+			phpPath = Game.phpServer+"games/"+Game.title+"/"+Game.phpFolder+"/";
 
 			phpChatPath = phpPath;
 			URL_reportPlayer = phpPath+"reportPlayer.php";
