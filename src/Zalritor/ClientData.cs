@@ -1,0 +1,6 @@
+namespace Zalritor
+{
+	public class ClientData
+	{
+	}
+}

@@ -1,0 +1,4 @@
+namespace Zalritor
+{
+	public enum GameState { Idle, Countdown, Race, Battle, FlagCaptured, Results, FinishRace }
+}

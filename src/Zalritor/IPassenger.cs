@@ -1,0 +1,7 @@
+namespace Zalritor
+{
+	public interface IPassenger
+	{
+		void jumpOutOfHoldZone(bool doRemoveFromList = true);
+	}
+}

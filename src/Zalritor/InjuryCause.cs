@@ -1,0 +1,4 @@
+namespace Zalritor
+{
+	public enum InjuryCause { Suicide, Projectile }
+}

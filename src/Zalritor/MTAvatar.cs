@@ -1,0 +1,8 @@
+namespace Zalritor
+{
+	public class MTAvatar
+	{
+		// PlayerPrefs key of the avatar config string.
+		public static string prefName = "MTAvatarConfig";
+	}
+}

@@ -1,0 +1,7 @@
+namespace Zalritor
+{
+	public class PauseMenu
+	{
+		public static bool isVisible;
+	}
+}

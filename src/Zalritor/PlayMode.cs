@@ -1,0 +1,4 @@
+namespace Zalritor
+{
+	public enum PlayMode { None, Arena, Race, Defend, lobby }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Zalritor
+{
+	public class PointerEventsController : MonoBehaviour
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace Zalritor
+{
+	public class RoadEditor
+	{
+		public static bool isActive;
+	}
+}

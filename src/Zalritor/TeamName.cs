@@ -1,0 +1,4 @@
+namespace Zalritor
+{
+	public enum TeamName { none, Blue, Red }
+}
