@@ -10,8 +10,8 @@ namespace Zalritor
 		public GameObject healthBar;
 		public GameObject arrowPointer;
 		public float distance = 12;
-		public float height = 5;
-		public float lookHeight = 1.5f;
+		public float height = 4;
+		public float lookHeight = 4;
 		public float followSpeed = 8;
 		public float maxShake = 2;
 		public float shakeDecay = 0.9f;

@@ -1374,10 +1374,13 @@ namespace Zalritor
                 teamBlueFlags = 0;
                 teamRedFlags = 0;
                 
-                PhotonNetwork.room.CustomProperties["blueKills"] = 0;
-                PhotonNetwork.room.CustomProperties["redKills"] = 0;
-                PhotonNetwork.room.CustomProperties["blueFlags"] = 0;
-                PhotonNetwork.room.CustomProperties["redFlags"] = 0;
+                if (PhotonNetwork.room != null)
+                {
+                    PhotonNetwork.room.CustomProperties["blueKills"] = 0;
+                    PhotonNetwork.room.CustomProperties["redKills"] = 0;
+                    PhotonNetwork.room.CustomProperties["blueFlags"] = 0;
+                    PhotonNetwork.room.CustomProperties["redFlags"] = 0;
+                }
                 
                 updateTeamStats();
 

@@ -727,6 +727,7 @@ namespace Zalritor {
 			if(curMotorBucks < 0){
 				Debug.LogError("OOPS: curMotorBucks = "+curMotorBucks);
 				resetCurUpgrades();
+				curMotorBucks = totalMotorBucks;
 			}
 			Game.curPlayerLevel = curLevel;
 			if(Game.s && Game.s.client)

@@ -19,7 +19,9 @@ namespace UnityEngine
 		public static float smoothDeltaTime { get { return step; } }
 		public static float fixedDeltaTime { get; set; } = step;
 		public static float timeScale { get; set; } = 1;
-		public static float realtimeSinceStartup { get { return time; } }
+		// the simulated clock, creeping forward on each read within a frame, so a script's busy-wait on it ends
+		static int creepFrame; static double creep;
+		public static float realtimeSinceStartup { get { if (creepFrame != frames) { creepFrame = frames; creep = 0; } creep += 0.002; return (float)(now + creep); } }
 		public static float timeSinceLevelLoad { get { return (frames - levelFrame) / 60f; } }
 		public static int frameCount { get { return frames; } }
 		internal static void Reset() { frames = levelFrame = 0; fixedDeltaTime = step; timeScale = 1; }

@@ -48,7 +48,8 @@ namespace UnityEngine
 				if (it.kind == "Button" && x >= it.rect.x && y >= it.rect.y && x < it.rect.x + it.rect.width && y < it.rect.y + it.rect.height
 					&& (hit == null || hit.layout || !it.layout)) hit = it;
 			if (hit == null) return false;
-			QueueClick(hit);
+			if (hit.layout) QueueClick(hit);
+			else GUI.pendingPoints.Add(new Vector2(x, y));
 			return true;
 		}
 

@@ -84,6 +84,7 @@ namespace UnityEngine
 		static GUISkin defaultSkin, current;
 		internal static List<GuiItem> items = new List<GuiItem>(), lastItems = new List<GuiItem>();
 		internal static readonly List<KeyValuePair<string, int>> pendingClicks = new List<KeyValuePair<string, int>>();
+		internal static readonly List<Vector2> pendingPoints = new List<Vector2>();
 		internal static readonly Dictionary<string, string> pendingTyped = new Dictionary<string, string>();
 		internal static string lastTypedLabel;
 		internal static bool returnQueued, returnNow;
@@ -111,12 +112,12 @@ namespace UnityEngine
 		}
 		internal static void EndFrame()
 		{
-			lastItems = items; pendingClicks.Clear(); returnNow = false;
+			lastItems = items; pendingClicks.Clear(); pendingPoints.Clear(); returnNow = false;
 			Event.cur = new Event { type = EventType.Layout };
 		}
 		internal static void Reset()
 		{
-			items = new List<GuiItem>(); lastItems = new List<GuiItem>(); pendingClicks.Clear(); pendingTyped.Clear();
+			items = new List<GuiItem>(); lastItems = new List<GuiItem>(); pendingClicks.Clear(); pendingPoints.Clear(); pendingTyped.Clear();
 			lastTypedLabel = null; returnQueued = returnNow = false; current = null; defaultSkin = null; changed = false; enabled = true;
 			Event.cur = new Event { type = EventType.Layout };
 		}
@@ -133,6 +134,9 @@ namespace UnityEngine
 			int n = 0;
 			foreach (var it in items) if (it.kind == "Button" && it.text == text) n++;
 			Add("Button", text, r, layout);
+			// a click at a point hits the Rect button drawn there in this frame
+			int p = layout || !enabled ? -1 : pendingPoints.FindIndex(v => v.x >= r.x && v.y >= r.y && v.x < r.x + r.width && v.y < r.y + r.height);
+			if (p >= 0) { pendingPoints.RemoveAt(p); return true; }
 			int i = pendingClicks.IndexOf(new KeyValuePair<string, int>(text, n));
 			if (i < 0 || !enabled) return false;
 			pendingClicks.RemoveAt(i);

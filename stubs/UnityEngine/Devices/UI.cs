@@ -9,7 +9,6 @@ namespace UnityEngine.Events
 	public abstract class UnityEventBase
 	{
 		internal readonly List<UnityAction> calls = new List<UnityAction>();
-		internal object owner;
 		public void RemoveAllListeners() { calls.Clear(); }
 	}
 
@@ -70,22 +69,7 @@ namespace UnityEngine.UI
 	public class Button : Selectable
 	{
 		public class ButtonClickedEvent : UnityEvent { }
-		ButtonClickedEvent m_OnClick;
-		// a clone made by Instantiate shares the original's event object: it gets its own copy on first use
-		public ButtonClickedEvent onClick
-		{
-			get
-			{
-				if (m_OnClick == null || !ReferenceEquals(m_OnClick.owner, this))
-				{
-					var e = new ButtonClickedEvent { owner = this };
-					if (m_OnClick != null) e.calls.AddRange(m_OnClick.calls);
-					m_OnClick = e;
-				}
-				return m_OnClick;
-			}
-			set { m_OnClick = value; if (value != null) value.owner = this; }
-		}
+		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
 	}
 
 	public class InputField : Selectable
