@@ -331,7 +331,7 @@ namespace Zalritor.Example
 			sui.playersRoomsTxt = text("PlayersRooms", listing.transform);
 			sui.roomBtnsParentTF = ui("RoomButtons", listing.transform).transform;
 
-			GameObject create = ui("PanelCreateRoom", lt);
+			GameObject create = ui("PanelCreateRoom", lt, false);
 			for (int i = 0; i < Maps.Length; i++)
 			{
 				int index = i;
@@ -346,9 +346,9 @@ namespace Zalritor.Example
 			button("No Max Level", create.transform, () => menu.setRoomMaxLevel(-1));
 			button("No Min Level", create.transform, () => menu.setRoomMinLevel(-1));
 
-			GameObject leaders = ui("PanelLeaders", lt);
+			GameObject leaders = ui("PanelLeaders", lt, false);
 			sui.leaderBtnsParentTF = ui("LeaderRows", leaders.transform).transform;
-			GameObject news = ui("PanelNews", lt);
+			GameObject news = ui("PanelNews", lt, false);
 			sui.newsText = text("NewsText", news.transform);
 			sui.tLobbyNicknames = text("LobbyNicknames", lt);
 
@@ -460,7 +460,8 @@ namespace Zalritor.Example
 
 			GameObject lake = root("Lake", new Vector3(200, -5, 0));
 			lake.tag = "Water";
-			box(lake, new Vector3(100, 6, 100), Vector3.zero, true);
+			// the deep water, 2 below the surface: a car is under the surface (and splashes) before its net sphere is in the lake
+			box(lake, new Vector3(100, 4, 100), new Vector3(0, -1, 0), true);
 			Transform surface = node("WaterSurface", lake.transform, new Vector3(0, 3, 0)).transform;
 			add<Lake>(lake, l => { l.waterSurfaceTF = surface; l.underwaterFogColor = new Color(0.1f, 0.3f, 0.4f); });
 
