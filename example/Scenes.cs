@@ -265,6 +265,8 @@ namespace Zalritor.Example
 				{
 					p.blueFX = blue;
 					p.redFX = red;
+					// 200 a second: a few units a frame, so it meets a car between frames
+					p.speed = 200;
 					p.explodeDistThresh = 2;
 					p.areaDmgDist = 3;
 					p.fx_splash = emptyPrefab(ref splashPrefab, "Splash");
@@ -444,7 +446,7 @@ namespace Zalritor.Example
 			GameObject arrow = node("ArrowPointer", camObj.transform, new Vector3(0, 1.2f, 4));
 			arrow.SetActive(false);
 			// looking a little above the car, so the screen centre (the gun's aim) is just below the horizon
-			CarCam carCam = add<CarCam>(camObj, cc => { cc.cam = cam; cc.healthBar = healthBarHUD; cc.arrowPointer = arrow; cc.lookHeight = 4.5f; });
+			CarCam carCam = add<CarCam>(camObj, cc => { cc.cam = cam; cc.healthBar = healthBarHUD; cc.arrowPointer = arrow; cc.lookHeight = cc.height - 0.5f; });
 
 			// ground: y = 0 within walls at x, z = +-500, but a basin (floor -8) for the lake at x 150..250, z -50..50
 			GameObject world = root("World");
@@ -523,10 +525,10 @@ namespace Zalritor.Example
 				cg.infotags = infotags;
 				cg.txtClock = text("txtClock", ct);
 				cg.panelTeamInfo = teamInfo;
-				cg.txtBlueKills = text("BlueKills", teamInfo.transform);
-				cg.txtRedKills = text("RedKills", teamInfo.transform);
-				cg.txtBlueFlags = text("BlueFlags", teamInfo.transform);
-				cg.txtRedFlags = text("RedFlags", teamInfo.transform);
+				cg.txtBlueKills = text("BlueKills", teamInfo.transform, "0");
+				cg.txtRedKills = text("RedKills", teamInfo.transform, "0");
+				cg.txtBlueFlags = text("BlueFlags", teamInfo.transform, "0");
+				cg.txtRedFlags = text("RedFlags", teamInfo.transform, "0");
 				cg.panelMoreGames = moreGames;
 				cg.flagIconBluePrefab = FlagIcon(ref flagIconBluePrefab, "FlagIconBlue", Color.blue);
 				cg.flagIconRedPrefab = FlagIcon(ref flagIconRedPrefab, "FlagIconRed", Color.red);
@@ -555,6 +557,8 @@ namespace Zalritor.Example
 			GameObject g = node(name, world.transform, new Vector3((x0 + x1) / 2, top - h / 2, (z0 + z1) / 2));
 			box(g, new Vector3(x1 - x0, h, z1 - z0));
 			renderer(g, "Mud", new Color(0.4f, 0.3f, 0.2f));
+			// the layer walkers (Victim) stand on
+			g.layer = LayerMask.NameToLayer("Ground");
 		}
 
 		// The client's car, tagged "Player" (Game.Start adds its Player): body, four wheels, a gun.
@@ -587,7 +591,8 @@ namespace Zalritor.Example
 				wl.MuzzleColors = new GameObject[0];
 				wl.gunSounds = new AudioClip[0];
 			});
-			add<mgGun>(gun, mg => { mg.firePoint = firePoint; mg.weapons = new[] { launcher }; });
+			// on the car's root, which mgCar sends resetGun and addMyHonorPoints to
+			add<mgGun>(car, mg => { mg.firePoint = firePoint; mg.weapons = new[] { launcher }; });
 
 			node("Healthbar", car.transform, new Vector3(0, 3, 0)).AddComponent<Healthbar>();
 			car.AddComponent<CarSound>();

@@ -108,7 +108,12 @@ namespace Zalritor
 			if (nametag)
 				nametag.assignTeam(teamName);
 			if (drivingCar)
+			{
 				drivingCar.assignTeam(teamName);
+				// a jet starts on its team's carrier deck, where mgCar.revive puts it after a death
+				if (drivingCar.jetParams && drivingCar.jetParams.aircraftCarrier)
+					drivingCar.jetParams.aircraftCarrier.init(drivingCar);
+			}
 			assignIsEnemy();
 		}
 

@@ -476,7 +476,7 @@ public class mgCar : PlayerEntity
 	{
 		if(passengers.Count==0)	return;
 
-		foreach(Player passenger in passengers)
+		foreach(Player passenger in passengers.ToArray())
 		{
 			passenger.GetComponent<IPassenger>().jumpOutOfHoldZone();
 			if(alsoDestroyObj)
@@ -861,7 +861,7 @@ public class mgCar : PlayerEntity
 			}
             if(player.isClient && passengers.Count>0 && col.name == "VictimEscapeZone")
             {
-				foreach(Player p in passengers)
+				foreach(Player p in passengers.ToArray())
 				{
             		p.GetComponent<Victim>().enterEscapeZone();
 				}

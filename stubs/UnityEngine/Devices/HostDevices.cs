@@ -96,7 +96,7 @@ namespace UnityEngine
 			{
 				if (!u.isActiveAndEnabled) continue;
 				var b = u as Button; var t = u as Text; var f = u as InputField;
-				if (b != null) sb.AppendLine("[Button] " + b.gameObject.name + ": " + OneLine(ButtonLabel(b)) + (b.interactable ? "" : " (disabled)"));
+				if (b != null) sb.AppendLine("[Button] " + b.gameObject.name + ": " + AllTexts(b) + (b.interactable ? "" : " (disabled)"));
 				else if (f != null) sb.AppendLine("[InputField] " + f.gameObject.name + ": " + OneLine(f.text));
 				else if (t != null && !inButtons.Contains(t) && !string.IsNullOrEmpty(t.text)) sb.AppendLine(t.gameObject.name + ": " + OneLine(t.text));
 			}
@@ -106,6 +106,14 @@ namespace UnityEngine
 		}
 
 		static string OneLine(string s) { return (s ?? "").Trim().Replace("\r", "").Replace("\n", " / "); }
+
+		static string AllTexts(Button b)
+		{
+			var l = new List<string>();
+			foreach (var t in b.GetComponentsInChildren<Text>())
+				if (t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text)) l.Add(OneLine(t.text));
+			return string.Join(" | ", l);
+		}
 
 		static string ButtonLabel(Button b)
 		{
