@@ -9,11 +9,9 @@ namespace MapMagic
 
         public class Input
         {
-            public string name;
-            public InoutType type;
             public Output link;
 
-            public Input(string name, InoutType type) { this.name = name; this.type = type; }
+            public Input(string name, InoutType type) { }
             public void Link(Output output) { link = output; }
             public object GetObject(Chunk tile) { return link == null ? null : link.GetObject(tile); }
             public void DrawIcon(Layout layout) { }
@@ -21,11 +19,9 @@ namespace MapMagic
 
         public class Output
         {
-            public string name;
-            public InoutType type;
             Dictionary<Chunk, object> objects = new Dictionary<Chunk, object>();
 
-            public Output(string name, InoutType type) { this.name = name; this.type = type; }
+            public Output(string name, InoutType type) { }
             public void SetObject(Chunk tile, object obj) { objects[tile] = obj; }
             public object GetObject(Chunk tile) { object obj; objects.TryGetValue(tile, out obj); return obj; }
             public void DrawIcon(Layout layout) { }

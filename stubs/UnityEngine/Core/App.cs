@@ -12,40 +12,20 @@ namespace UnityEngine
 		internal static int frames, levelFrame;
 		internal static double now { get { return frames / 60.0; } }
 		public static float time { get { return (float)now; } }
-		public static float unscaledTime { get { return time; } }
-		public static float fixedTime { get { return time; } }
 		public static float deltaTime { get { return step; } }
-		public static float unscaledDeltaTime { get { return step; } }
-		public static float smoothDeltaTime { get { return step; } }
-		public static float fixedDeltaTime { get; set; } = step;
-		public static float timeScale { get; set; } = 1;
 		// the simulated clock, creeping forward on each read within a frame, so a script's busy-wait on it ends
 		static int creepFrame; static double creep;
 		public static float realtimeSinceStartup { get { if (creepFrame != frames) { creepFrame = frames; creep = 0; } creep += 0.002; return (float)(now + creep); } }
 		public static float timeSinceLevelLoad { get { return (frames - levelFrame) / 60f; } }
 		public static int frameCount { get { return frames; } }
-		internal static void Reset() { frames = levelFrame = 0; fixedDeltaTime = step; timeScale = 1; }
+		internal static void Reset() { frames = levelFrame = 0; }
 	}
-
-	public enum RuntimePlatform { WindowsPlayer = 2, LinuxPlayer = 13 }
 
 	public static class Application
 	{
 		public static bool isEditor { get { return false; } }
-		public static bool isPlaying { get { return true; } }
-		public static bool isMobilePlatform { get { return false; } }
 		public static int loadedLevel { get { return SceneManagement.SceneManager.active.buildIndex; } }
-		public static string loadedLevelName { get { return SceneManagement.SceneManager.active.name; } }
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
-		public static string version { get { return "1.0"; } }
-		public static string dataPath { get { return Path.Combine(Path.GetTempPath(), "zalritor"); } }
-		public static string persistentDataPath { get { return dataPath; } }
-		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-		public static void Quit() { Debug.Log("Application.Quit"); }
-		public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }
-		public static void LoadLevel(string name) { SceneManagement.SceneManager.LoadScene(name); }
-		public static void LoadLevel(int index) { SceneManagement.SceneManager.LoadScene(index); }
 	}
 
 	public struct Resolution
@@ -61,17 +41,14 @@ namespace UnityEngine
 		internal static int w = 1280, h = 720;
 		public static int width { get { return w; } }
 		public static int height { get { return h; } }
-		public static bool fullScreen { get; set; }
 		public static bool lockCursor { get; set; }
-		public static float dpi { get { return 96; } }
-		public static Resolution currentResolution { get { return new Resolution { width = w, height = h, refreshRate = 60 }; } }
 		public static Resolution[] resolutions
 		{
 			get { return new[] { R(800, 600), R(1280, 720), R(1600, 900), R(1920, 1080) }; }
 		}
 		static Resolution R(int x, int y) { return new Resolution { width = x, height = y, refreshRate = 60 }; }
-		public static void SetResolution(int width, int height, bool fullscreen) { w = width; h = height; fullScreen = fullscreen; }
-		internal static void Reset() { w = 1280; h = 720; fullScreen = false; lockCursor = false; }
+		public static void SetResolution(int width, int height, bool fullscreen) { w = width; h = height; }
+		internal static void Reset() { w = 1280; h = 720; lockCursor = false; }
 	}
 
 	public enum CursorMode { Auto = 0, ForceSoftware = 1 }
@@ -87,15 +64,11 @@ namespace UnityEngine
 	{
 		internal static readonly Dictionary<string, object> data = new Dictionary<string, object>();
 		public static int GetInt(string key, int defaultValue = 0) { return data.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
-		public static float GetFloat(string key, float defaultValue = 0) { return data.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
 		public static string GetString(string key, string defaultValue = "") { return data.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
 		public static void SetInt(string key, int value) { data[key] = value; }
 		public static void SetFloat(string key, float value) { data[key] = value; }
 		public static void SetString(string key, string value) { data[key] = value ?? ""; }
-		public static bool HasKey(string key) { return data.ContainsKey(key); }
-		public static void DeleteKey(string key) { data.Remove(key); }
 		public static void DeleteAll() { data.Clear(); }
-		public static void Save() { }
 	}
 
 	public static class Resources
@@ -108,23 +81,12 @@ namespace UnityEngine
 			if (!File.Exists(f)) return null;
 			return new TextAsset(File.ReadAllText(f)) { name = Path.GetFileName(path) };
 		}
-		public static T Load<T>(string path) where T : Object { return Load(path) as T; }
-		public static Object Load(string path, Type type) { Object o = Load(path); return o != null && type.IsInstanceOfType(o) ? o : null; }
 	}
 
 	public static class JsonUtility
 	{
 		static readonly JsonSerializerOptions opts = new JsonSerializerOptions { IncludeFields = true };
-		static readonly JsonSerializerOptions pretty = new JsonSerializerOptions { IncludeFields = true, WriteIndented = true };
 		public static T FromJson<T>(string json) { return JsonSerializer.Deserialize<T>(json, opts); }
-		public static object FromJson(string json, Type type) { return JsonSerializer.Deserialize(json, type, opts); }
-		public static string ToJson(object obj) { return ToJson(obj, false); }
-		public static string ToJson(object obj, bool prettyPrint) { return obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), prettyPrint ? pretty : opts); }
-		public static void FromJsonOverwrite(string json, object target)
-		{
-			object src = FromJson(json, target.GetType());
-			foreach (var f in target.GetType().GetFields()) if (!f.IsStatic) f.SetValue(target, f.GetValue(src));
-		}
 	}
 }
 
@@ -135,24 +97,15 @@ namespace UnityEngine.SceneManagement
 		internal string n; internal int idx;
 		public string name { get { return n ?? ""; } }
 		public int buildIndex { get { return idx; } }
-		public bool isLoaded { get { return n != null; } }
-		public bool IsValid() { return n != null; }
 	}
-
-	public enum LoadSceneMode { Single = 0, Additive = 1 }
 
 	public static class SceneManager
 	{
 		internal static readonly List<KeyValuePair<string, Action>> scenes = new List<KeyValuePair<string, Action>>();
 		internal static Scene active = new Scene { n = "", idx = -1 };
 		internal static int pending = -1;
-		public static int sceneCount { get { return 1; } }
-		public static int sceneCountInBuildSettings { get { return scenes.Count; } }
 		public static Scene GetActiveScene() { return active; }
 		public static void LoadScene(string sceneName) { LoadScene(scenes.FindIndex(s => s.Key == sceneName), sceneName); }
-		public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, "#" + sceneBuildIndex); }
-		public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadScene(sceneName); }
-		public static AsyncOperation LoadSceneAsync(string sceneName) { LoadScene(sceneName); return new AsyncOperation(); }
 		static void LoadScene(int index, string label)
 		{
 			if (index < 0 || index >= scenes.Count) { Debug.LogError("Scene '" + label + "' couldn't be loaded because it has not been added to the build settings"); return; }

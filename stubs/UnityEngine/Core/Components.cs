@@ -10,8 +10,6 @@ namespace UnityEngine
 		public Texture mainTexture { get; set; }
 		public Material() { name = "Material"; }
 		public Material(Material source) { name = source.name; color = source.color; mainTexture = source.mainTexture; }
-		public void SetColor(string property, Color c) { if (property == "_Color") color = c; }
-		public Color GetColor(string property) { return color; }
 	}
 
 	public class Renderer : Component
@@ -35,7 +33,6 @@ namespace UnityEngine
 			}
 			set { sharedMaterials = value ?? new Material[0]; }
 		}
-		public bool isVisible { get { return enabled; } }
 		internal override void OnCloned() { own = ownAll = false; sharedMaterials = (Material[])sharedMaterials.Clone(); }
 	}
 	public class MeshRenderer : Renderer { }
@@ -45,22 +42,17 @@ namespace UnityEngine
 		public float time { get; set; } = 5;
 		public float widthMultiplier { get; set; } = 1;
 		public float minVertexDistance { get; set; } = 0.1f;
-		public bool emitting { get; set; } = true;
 		public void Clear() { }
 	}
 
 	public class Light : Behaviour
 	{
-		public float intensity { get; set; } = 1;
 		public Color color { get; set; } = Color.white;
-		public float range { get; set; } = 10;
 	}
 
 	public class Camera : Behaviour
 	{
 		public float fieldOfView { get; set; } = 60;
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000;
 		public static Camera main
 		{
 			get { foreach (Camera c in Engine.cameras) if (!c.destroyed && c.enabled && c.go.live && c.CompareTag("MainCamera")) return c; return null; }
@@ -77,11 +69,6 @@ namespace UnityEngine
 			float z = Math.Abs(l.z) < 1e-6f ? 1e-6f : l.z;
 			return new Vector3(Screen.width * 0.5f + l.x / z * Focal, Screen.height * 0.5f + l.y / z * Focal, l.z);
 		}
-		public Vector3 ScreenToWorldPoint(Vector3 pos)
-		{
-			Vector3 d = new Vector3((pos.x - Screen.width * 0.5f) / Focal * pos.z, (pos.y - Screen.height * 0.5f) / Focal * pos.z, pos.z);
-			return transform.position + transform.rotation * d;
-		}
 	}
 
 	public class AudioClip : Object { public float length { get; set; } }
@@ -91,30 +78,23 @@ namespace UnityEngine
 		public float volume { get; set; } = 1;
 		public float pitch { get; set; } = 1;
 		public bool loop { get; set; }
-		public bool playOnAwake { get; set; } = true;
 		public float spatialBlend { get; set; }
 		public float dopplerLevel { get; set; } = 1;
-		public bool mute { get; set; }
 		bool playing; double started;
 		public bool isPlaying { get { return playing && (loop || Time.now < started + (clip != null ? clip.length : 0)); } }
 		public void Play() { playing = true; started = Time.now; }
 		public void Stop() { playing = false; }
-		public void Pause() { playing = false; }
 		public void PlayOneShot(AudioClip clip) { }
 		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 	}
 	public static class AudioListener
 	{
 		public static float volume { get; set; } = 1;
-		public static bool pause { get; set; }
 	}
 
 	public class TextMesh : Component
 	{
 		public string text { get; set; } = "";
-		public Color color { get; set; } = Color.white;
-		public int fontSize { get; set; }
-		public float characterSize { get; set; } = 1;
 	}
 
 	public class Texture : Object
@@ -126,8 +106,7 @@ namespace UnityEngine
 	public class Texture2D : Texture { public Texture2D(int width, int height) { this.width = width; this.height = height; } }
 	public class Sprite : Object
 	{
-		public Texture2D texture { get; set; }
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture }; }
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite(); }
 	}
 	public class TextAsset : Object
 	{
@@ -135,14 +114,11 @@ namespace UnityEngine
 		public TextAsset() : this("") { }
 		public TextAsset(string text) { content = text ?? ""; }
 		public string text { get { return content; } }
-		public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(content); } }
 		public override string ToString() { return content; }
 	}
 
 	public static class RenderSettings
 	{
 		public static bool fog { get; set; }
-		public static Color fogColor { get; set; } = Color.gray;
-		public static float fogDensity { get; set; } = 0.01f;
 	}
 }

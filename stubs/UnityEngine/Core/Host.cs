@@ -250,7 +250,7 @@ namespace UnityEngine
 		internal static void Load(int index)
 		{
 			foreach (GameObject g in objects.ToArray())
-				if (!g.destroyed && g.tr.par is null && !g.isAsset && !g.keep) DestroyNow(g);
+				if (!g.destroyed && g.tr.par is null && !g.isAsset) DestroyNow(g);
 			destroyQueue.RemoveAll(d => d.Key.destroyed);
 			Purge();
 			var s = SceneManager.scenes[index];

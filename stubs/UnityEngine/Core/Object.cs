@@ -7,7 +7,6 @@ using System.Reflection;
 namespace UnityEngine
 {
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-	public enum HideFlags { None = 0 }
 
 	public class Object
 	{
@@ -15,8 +14,6 @@ namespace UnityEngine
 		internal bool destroyed;
 		string objName = "";
 		public virtual string name { get { return objName; } set { objName = value; } }
-		public HideFlags hideFlags { get; set; }
-		public int GetInstanceID() { return id; }
 		public override string ToString() { return destroyed ? "null" : name + " (" + GetType().FullName + ")"; }
 		internal static bool IsNull(Object o) { return o is null || o.destroyed; }
 		public static implicit operator bool(Object o) { return !IsNull(o); }
@@ -27,25 +24,12 @@ namespace UnityEngine
 
 		public static void Destroy(Object obj) { Destroy(obj, 0); }
 		public static void Destroy(Object obj, float t) { if (!(obj is null)) Engine.destroyQueue.Add(new KeyValuePair<Object, double>(obj, Time.now + t)); }
-		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
-		public static void DontDestroyOnLoad(Object obj)
-		{
-			GameObject g = obj as GameObject ?? (obj as Component)?.gameObject;
-			if (g != null) g.transform.root.gameObject.keep = true;
-		}
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original, null, false, default, default); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Engine.Clone(original, null, true, position, rotation); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Engine.Clone(original, parent, true, position, rotation); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Engine.Clone(original, parent, false, default, default); }
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Engine.Clone(original, parent, false, default, default, worldPositionStays); }
-		public static Object Instantiate(Object original) { return Engine.Clone(original, null, false, default, default); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Engine.Clone(original, null, true, position, rotation); }
-		public static Object Instantiate(Object original, Transform parent) { return Engine.Clone(original, parent, false, default, default); }
 
 		public static Object FindObjectOfType(Type type) { foreach (Object o in Engine.FindAll(type)) return o; return null; }
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-		public static Object[] FindObjectsOfType(Type type) { return Engine.FindAll(type).ToArray(); }
 		public static T[] FindObjectsOfType<T>() where T : Object { return Engine.FindAll(typeof(T)).ConvertAll(o => (T)o).ToArray(); }
 	}
 
@@ -53,7 +37,7 @@ namespace UnityEngine
 	{
 		internal readonly List<Component> components = new List<Component>();
 		internal Transform tr;
-		internal bool active = true, isAsset, keep;
+		internal bool active = true, isAsset;
 		string tagName = "Untagged";
 		public int layer { get; set; }
 		public string tag { get { return tagName; } set { tagName = value ?? "Untagged"; } }
@@ -94,7 +78,7 @@ namespace UnityEngine
 			if (type == typeof(Transform)) return tr;
 			if (type == typeof(RectTransform)) return tr as RectTransform ?? tr.ToRect();
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (Type t in new[] { rc.m_Type0, rc.m_Type1 }) if (t != null && GetComponent(t) == null) AddComponent(t);
+				if (rc.m_Type0 != null && GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
 			var c = (Component)Activator.CreateInstance(type, true);
 			if (c is MonoBehaviour) Serialized(c);
 			Attach(c);
@@ -118,8 +102,6 @@ namespace UnityEngine
 		public Component GetComponent(Type type) { foreach (Component c in components) if (!c.destroyed && type.IsInstanceOfType(c)) return c; return null; }
 		public T GetComponent<T>() { foreach (Component c in components) if (!c.destroyed && c is T t) return t; return default; }
 		public Component GetComponent(string type) { foreach (Component c in components) if (!c.destroyed && (c.GetType().Name == type || c.GetType().FullName == type)) return c; return null; }
-		public bool TryGetComponent<T>(out T comp) { comp = GetComponent<T>(); return comp != null; }
-		public T[] GetComponents<T>() { var l = new List<T>(); foreach (Component c in components) if (!c.destroyed && c is T t) l.Add(t); return l.ToArray(); }
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { var l = GetComponentsInChildren<T>(includeInactive); return l.Length > 0 ? l[0] : default; }
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
@@ -135,7 +117,6 @@ namespace UnityEngine
 			for (Transform t = tr; !(t is null); t = t.par) { T c = t.go.GetComponent<T>(); if (c != null) return c; }
 			return default;
 		}
-		public T[] GetComponentsInParent<T>() { var l = new List<T>(); for (Transform t = tr; !(t is null); t = t.par) l.AddRange(t.go.GetComponents<T>()); return l.ToArray(); }
 
 		public static GameObject Find(string name)
 		{
@@ -149,7 +130,6 @@ namespace UnityEngine
 			return null;
 		}
 		public static GameObject FindGameObjectWithTag(string tag) { foreach (GameObject g in Engine.LiveObjects()) if (g.tagName == tag) return g; return null; }
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
 		public static GameObject[] FindGameObjectsWithTag(string tag) { var l = new List<GameObject>(); foreach (GameObject g in Engine.LiveObjects()) if (g.tagName == tag) l.Add(g); return l.ToArray(); }
 
 		public void SendMessage(string methodName) { SendMessage(methodName, null, false, SendMessageOptions.RequireReceiver); }
@@ -181,20 +161,12 @@ namespace UnityEngine
 		public string tag { get { return go?.tag; } set { go.tag = value; } }
 		public bool CompareTag(string t) { return go.CompareTag(t); }
 		internal virtual void OnCloned() { }
-		public Component GetComponent(Type type) { return go.GetComponent(type); }
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
 		public Component GetComponent(string type) { return go.GetComponent(type); }
-		public bool TryGetComponent<T>(out T comp) { return go.TryGetComponent(out comp); }
-		public T[] GetComponents<T>() { return go.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
-		public T GetComponentInChildren<T>(bool includeInactive) { return go.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
-		public T[] GetComponentsInParent<T>() { return go.GetComponentsInParent<T>(); }
 		public void SendMessage(string methodName) { go.SendMessage(methodName); }
-		public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
-		public void SendMessage(string methodName, SendMessageOptions options) { go.SendMessage(methodName, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { go.SendMessage(methodName, value, options); }
 	}
 
@@ -220,38 +192,24 @@ namespace UnityEngine
 		public static void print(object message) { Debug.Log(message); }
 		public void Invoke(string methodName, float time) { Engine.timers.Add(new Engine.Timer { owner = this, name = methodName, at = Time.now + time, rate = -1 }); }
 		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.timers.Add(new Engine.Timer { owner = this, name = methodName, at = Time.now + time, rate = Math.Max(repeatRate, 1e-4f) }); }
-		public void CancelInvoke() { foreach (var t in Engine.timers) if (t.owner == (object)this) t.owner = null; }
-		public void CancelInvoke(string methodName) { foreach (var t in Engine.timers) if (t.owner == (object)this && t.name == methodName) t.owner = null; }
-		public bool IsInvoking() { return Engine.timers.Exists(t => t.owner == (object)this); }
-		public bool IsInvoking(string methodName) { return Engine.timers.Exists(t => t.owner == (object)this && t.name == methodName); }
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
-			var co = new Coroutine { owner = this, routine = routine };
+			var co = new Coroutine { owner = this };
 			if (routine == null || go == null || !go.activeInHierarchy) { co.done = true; Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!"); return co; }
 			co.stack.Push(routine);
 			Engine.coroutines.Add(co);
 			Engine.Step(co);
 			return co;
 		}
-		public Coroutine StartCoroutine(string methodName)
-		{
-			MethodInfo m = Engine.FindMethod(GetType(), methodName, null);
-			return StartCoroutine(m == null ? null : (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new object[1]));
-		}
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-		public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in Engine.coroutines) if (c.routine == routine) c.done = true; }
 		public void StopAllCoroutines() { foreach (Coroutine c in Engine.coroutines) if (c.owner == (object)this) c.done = true; }
 	}
 
 	public class YieldInstruction { }
 	public class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
-	public class WaitForSecondsRealtime : WaitForSeconds { public WaitForSecondsRealtime(float time) : base(time) { } }
 	public class WaitForEndOfFrame : YieldInstruction { }
-	public class WaitForFixedUpdate : YieldInstruction { }
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
-		internal IEnumerator routine;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal object wait;
 		internal double until;
@@ -260,24 +218,17 @@ namespace UnityEngine
 	}
 	public class AsyncOperation : YieldInstruction
 	{
-		public bool isDone { get; set; } = true;
-		public float progress { get { return isDone ? 1 : 0; } }
-		public bool allowSceneActivation { get; set; } = true;
 	}
 
 	[AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
 	public abstract class PropertyAttribute : Attribute { }
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class SpaceAttribute : PropertyAttribute { public readonly float height; public SpaceAttribute() { height = 8; } public SpaceAttribute(float height) { this.height = height; } }
-	[AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
-	[AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
-	[AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
+	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public class RequireComponent : Attribute
 	{
-		public Type m_Type0, m_Type1;
+		public Type m_Type0;
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
 	}
 
 	public static class Debug
@@ -285,15 +236,5 @@ namespace UnityEngine
 		public static void Log(object message) { Engine.Log(message, 0); }
 		public static void LogWarning(object message) { Engine.Log(message, 1); }
 		public static void LogError(object message) { Engine.Log(message, 2); }
-		public static void Log(object message, Object context) { Log(message); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
-		public static void LogError(object message, Object context) { LogError(message); }
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
-		public static void LogException(Exception e) { Engine.Error(e); }
-		public static void DrawLine(Vector3 start, Vector3 end) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0) { }
 	}
 }

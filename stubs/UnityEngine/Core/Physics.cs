@@ -6,7 +6,6 @@ namespace UnityEngine
 {
 	public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
 	public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2, ContinuousSpeculative = 3 }
-	public enum RigidbodyInterpolation { None = 0, Interpolate = 1, Extrapolate = 2 }
 
 	public class Rigidbody : Component
 	{
@@ -21,13 +20,8 @@ namespace UnityEngine
 		public Vector3 centerOfMass { get; set; }
 		public float maxAngularVelocity { get; set; } = 7;
 		public CollisionDetectionMode collisionDetectionMode { get; set; }
-		public RigidbodyInterpolation interpolation { get; set; }
 		internal Vector3 force, torque;
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-		public Vector3 worldCenterOfMass { get { return transform.TransformPoint(centerOfMass); } }
-		public void MovePosition(Vector3 p) { transform.position = p; }
-		public void MoveRotation(Quaternion r) { transform.rotation = r; }
 		public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
 		{
 			float m = Math.Max(mass, 1e-4f);
@@ -53,10 +47,8 @@ namespace UnityEngine
 				default: angularVelocity += t; break;
 			}
 		}
-		public void AddTorque(float x, float y, float z, ForceMode mode = ForceMode.Force) { AddTorque(new Vector3(x, y, z), mode); }
 		public void AddRelativeTorque(Vector3 t, ForceMode mode = ForceMode.Force) { AddTorque(transform.TransformDirection(t), mode); }
 		public void AddRelativeTorque(float x, float y, float z, ForceMode mode = ForceMode.Force) { AddRelativeTorque(new Vector3(x, y, z), mode); }
-		public void AddForceAtPosition(Vector3 f, Vector3 p, ForceMode mode = ForceMode.Force) { AddForce(f, mode); AddTorque(Vector3.Cross(p - worldCenterOfMass, f), mode); }
 		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0, ForceMode mode = ForceMode.Force)
 		{
 			Vector3 d = position - explosionPosition; float dist = d.magnitude;
@@ -65,10 +57,7 @@ namespace UnityEngine
 			Vector3 dir = (d + Vector3.up * upwardsModifier).normalized; if (dir == Vector3.zero) dir = Vector3.up;
 			AddForce(dir * explosionForce * fall, mode);
 		}
-		public Vector3 GetPointVelocity(Vector3 p) { return velocity + Vector3.Cross(angularVelocity, p - worldCenterOfMass); }
 		public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; force = torque = Vector3.zero; }
-		public void WakeUp() { }
-		public bool IsSleeping() { return false; }
 	}
 
 	public class Collider : Component
@@ -88,12 +77,6 @@ namespace UnityEngine
 		public Vector3 center { get; set; }
 		public float radius { get; set; } = 0.5f;
 	}
-	public struct WheelHit
-	{
-		public Vector3 point, normal, forwardDir, sidewaysDir;
-		public float force, forwardSlip, sidewaysSlip;
-		public Collider collider;
-	}
 	public class WheelCollider : Collider
 	{
 		public float radius { get; set; } = 0.5f;
@@ -101,45 +84,22 @@ namespace UnityEngine
 		public float motorTorque { get; set; }
 		public float brakeTorque { get; set; }
 		public float steerAngle { get; set; }
-		public float mass { get; set; } = 20;
 		public Vector3 center { get; set; }
 		internal bool grounded;
-		internal WheelHit hit;
-		internal float hitDist;
 		public bool isGrounded { get { return grounded; } }
-		public float rpm { get { Rigidbody rb = attachedRigidbody; return rb == null ? 0 : Vector3.Dot(rb.velocity, transform.forward) / (2 * Mathf.PI * radius) * 60; } }
-		public bool GetGroundHit(out WheelHit h) { h = hit; return grounded; }
-		public void GetWorldPose(out Vector3 pos, out Quaternion quat)
-		{
-			Vector3 c = transform.TransformPoint(center);
-			pos = c - transform.up * (grounded ? hitDist - radius : suspensionDistance);
-			quat = transform.rotation * Quaternion.Euler(0, steerAngle, 0);
-		}
 		internal override void OnCloned() { grounded = false; }
 	}
 
 	public struct ContactPoint
 	{
-		internal Vector3 p, n; internal Collider a, b; internal float sep;
-		public Vector3 point { get { return p; } }
-		public Vector3 normal { get { return n; } }
-		public Collider thisCollider { get { return a; } }
-		public Collider otherCollider { get { return b; } }
-		public float separation { get { return sep; } }
 	}
 
 	public class Collision
 	{
-		internal Collider other; internal Vector3 relVel; internal ContactPoint[] cps;
+		internal Collider other; internal Vector3 relVel;
 		public Collider collider { get { return other; } }
 		public GameObject gameObject { get { return other?.gameObject; } }
-		public Transform transform { get { return other?.transform; } }
-		public Rigidbody rigidbody { get { return other?.attachedRigidbody; } }
 		public Vector3 relativeVelocity { get { return relVel; } }
-		public ContactPoint[] contacts { get { return cps; } }
-		public int contactCount { get { return cps.Length; } }
-		public ContactPoint GetContact(int i) { return cps[i]; }
-		public Vector3 impulse { get { return Vector3.zero; } }
 	}
 
 	public struct RaycastHit
@@ -157,8 +117,6 @@ namespace UnityEngine
 	{
 		Vector3 o, d;
 		public Ray(Vector3 origin, Vector3 direction) { o = origin; d = direction.normalized; }
-		public Vector3 origin { get { return o; } set { o = value; } }
-		public Vector3 direction { get { return d; } set { d = value.normalized; } }
 		public Vector3 GetPoint(float distance) { return o + d * distance; }
 		public override string ToString() { return "Origin: " + o + ", Dir: " + d; }
 	}
@@ -180,7 +138,6 @@ namespace UnityEngine
 			if (collider1 is null || collider2 is null) return;
 			if (ignore) ignored.Add(Key(collider1, collider2)); else ignored.Remove(Key(collider1, collider2));
 		}
-		public static bool GetIgnoreCollision(Collider a, Collider b) { return ignored.Contains(Key(a, b)); }
 
 		// shapes: box (c, q, h) or sphere (c, r)
 		internal struct Shape { public bool box; public Vector3 c, h; public Quaternion q; public float r; }
@@ -230,12 +187,7 @@ namespace UnityEngine
 			}
 			return found;
 		}
-		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return Cast(origin, direction, out _, maxDistance, layerMask, null, queriesHitTriggers); }
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return Cast(origin, direction, out hitInfo, maxDistance, layerMask, null, queriesHitTriggers); }
-		public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return Cast(ray.origin, ray.direction, out _, maxDistance, layerMask, null, queriesHitTriggers); }
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return Cast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, null, queriesHitTriggers); }
-		public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers) { return Cast(start, end - start, out _, (end - start).magnitude, layerMask, null, queriesHitTriggers); }
-		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers) { return Cast(start, end - start, out hitInfo, (end - start).magnitude, layerMask, null, queriesHitTriggers); }
 
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers)
 		{
@@ -279,7 +231,6 @@ namespace UnityEngine
 			}
 			return depth > 0;
 		}
-		static float Extent(Shape s, Vector3 n) { if (!s.box) return s.r; float e = 0; for (int i = 0; i < 3; i++) e += s.h[i] * Math.Abs(Vector3.Dot(s.q * (i == 0 ? Vector3.right : i == 1 ? Vector3.up : Vector3.forward), n)); return e; }
 
 		static bool Dynamic(Rigidbody rb) { return rb != null && !rb.isKinematic; }
 		static bool BodyLive(Rigidbody rb) { return rb != null && !rb.destroyed && rb.go.live; }
@@ -320,10 +271,8 @@ namespace UnityEngine
 				Vector3 up = t.up, o = t.TransformPoint(wc.center);
 				float len = wc.radius + wc.suspensionDistance;
 				wc.grounded = Cast(o, -up, out RaycastHit h, len, DefaultRaycastLayers, x => ReferenceEquals(x.transform.root, root), false);
-				if (!wc.grounded || rb == null || rb.isKinematic || !BodyLive(rb)) { wc.hit = default; continue; }
-				wc.hitDist = h.distance;
+				if (!wc.grounded || rb == null || rb.isKinematic || !BodyLive(rb)) continue;
 				Vector3 fwd = Quaternion.AngleAxis(wc.steerAngle, up) * t.forward;
-				wc.hit = new WheelHit { point = h.point, normal = h.normal, collider = h.collider, forwardDir = fwd, sidewaysDir = Vector3.Cross(up, fwd), force = rb.mass * gravity.magnitude };
 				float m = Math.Max(rb.mass, 1e-4f);
 				Vector3 v = rb.velocity; float vn = Vector3.Dot(v, up);
 				if (vn < 0) v -= up * vn;
@@ -351,9 +300,9 @@ namespace UnityEngine
 			Rigidbody rb = self.attachedRigidbody;
 			if (rb != null && !ReferenceEquals(rb.go, self.go)) Engine.Message(rb.go, msg, arg);
 		}
-		static Collision MakeCollision(Collider self, Collider other, Vector3 rel, Vector3 point, Vector3 n, float depth)
+		static Collision MakeCollision(Collider other, Vector3 rel)
 		{
-			return new Collision { other = other, relVel = rel, cps = new[] { new ContactPoint { p = point, n = n, a = self, b = other, sep = -depth } } };
+			return new Collision { other = other, relVel = rel };
 		}
 
 		static void Contacts()
@@ -397,9 +346,8 @@ namespace UnityEngine
 						else if (da) ra.velocity -= n * vr;
 						else if (db) rb.velocity += n * vr;
 					}
-					Vector3 pa = shapes[a].c - n * Extent(shapes[a], n);
-					string cm = was ? "OnCollisionStay" : "OnCollisionEnter"; Collider ca = a, cb = b; float dp = depth;
-					events.Add(() => { Send(ca, cb, cm, MakeCollision(ca, cb, rel, pa, n, dp)); Send(cb, ca, cm, MakeCollision(cb, ca, -rel, pa, -n, dp)); });
+					string cm = was ? "OnCollisionStay" : "OnCollisionEnter"; Collider ca = a, cb = b;
+					events.Add(() => { Send(ca, cb, cm, MakeCollision(cb, rel)); Send(cb, ca, cm, MakeCollision(ca, -rel)); });
 				}
 			}
 			foreach (var kv in contacts)
@@ -408,7 +356,7 @@ namespace UnityEngine
 				Pair p = kv.Value;
 				if (p.a.destroyed || p.b.destroyed) continue;
 				if (p.trigger) events.Add(() => { Send(p.a, p.b, "OnTriggerExit", p.b); Send(p.b, p.a, "OnTriggerExit", p.a); });
-				else events.Add(() => { Send(p.a, p.b, "OnCollisionExit", MakeCollision(p.a, p.b, Vector3.zero, p.a.transform.position, Vector3.up, 0)); Send(p.b, p.a, "OnCollisionExit", MakeCollision(p.b, p.a, Vector3.zero, p.b.transform.position, Vector3.up, 0)); });
+				else events.Add(() => { Send(p.a, p.b, "OnCollisionExit", MakeCollision(p.b, Vector3.zero)); Send(p.b, p.a, "OnCollisionExit", MakeCollision(p.a, Vector3.zero)); });
 			}
 			contacts = now;
 			foreach (Action e in events) e();

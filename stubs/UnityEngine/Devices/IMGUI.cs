@@ -96,15 +96,12 @@ namespace UnityEngine
 		}
 		static GUISkin DefaultSkin { get { if (defaultSkin == null) defaultSkin = new GUISkin { name = "DefaultSkin" }; return defaultSkin; } }
 		public static int depth { get; set; }
-		public static Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
-		public static Color backgroundColor { get; set; } = new Color(1f, 1f, 1f, 1f);
 		public static bool changed { get; set; }
 		public static bool enabled { get; set; } = true;
 
 		internal static void BeginFrame()
 		{
 			items = new List<GuiItem>(); current = null; depth = 0; changed = false; enabled = true;
-			color = new Color(1f, 1f, 1f, 1f); backgroundColor = color;
 			GUILayout.ResetLayout();
 			returnNow = returnQueued; returnQueued = false;
 			KeyCode k = returnNow ? KeyCode.Return : Input.downOrder.Count > 0 && Input.downOrder[0] < KeyCode.Mouse0 ? Input.downOrder[0] : KeyCode.None;
@@ -160,12 +157,7 @@ namespace UnityEngine
 		public static void Label(Rect position, string text) { Add("Label", text, position, false); }
 		public static void Label(Rect position, string text, GUIStyle style) { Add("Label", text, position, false); }
 		public static void Label(Rect position, Texture image) { Add("Image", image != null ? image.name : "", position, false); }
-		public static void Box(Rect position, string text) { Add("Box", text, position, false); }
-		public static void Box(Rect position, string text, GUIStyle style) { Add("Box", text, position, false); }
 		public static void DrawTexture(Rect position, Texture image) { Add("Image", image != null ? image.name : "", position, false); }
-		public static string TextField(Rect position, string text) { return DoField("TextField", text, -1, position, false); }
-		public static string TextField(Rect position, string text, int maxLength) { return DoField("TextField", text, maxLength, position, false); }
-		public static string TextArea(Rect position, string text) { return DoField("TextArea", text, -1, position, false); }
 	}
 
 	public static class GUILayout
@@ -231,14 +223,9 @@ namespace UnityEngine
 
 		public static void Label(string text, params GUILayoutOption[] options) { GUI.Add("Label", text, Place(text, GUI.skin.label, options), true); }
 		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Add("Label", text, Place(text, style, options), true); }
-		public static void Box(string text, params GUILayoutOption[] options) { GUI.Add("Box", text, Place(text, GUI.skin.box, options), true); }
 		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.DoButton(text, Place(text, GUI.skin.button, options), true); }
-		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.DoButton(text, Place(text, style, options), true); }
 		public static string TextArea(string text, params GUILayoutOption[] options) { return TextArea(text, -1, options); }
 		public static string TextArea(string text, int maxLength, params GUILayoutOption[] options) { return GUI.DoField("TextArea", text, maxLength, Place(text, GUI.skin.textArea, options), true); }
-		public static string TextField(string text, params GUILayoutOption[] options) { return TextField(text, -1, options); }
-		public static string TextField(string text, int maxLength, params GUILayoutOption[] options) { return GUI.DoField("TextField", text, maxLength, Place(text, GUI.skin.textField, options), true); }
-		public static string PasswordField(string password, char maskChar, params GUILayoutOption[] options) { return PasswordField(password, maskChar, -1, options); }
 		public static string PasswordField(string password, char maskChar, int maxLength, params GUILayoutOption[] options) { return GUI.DoField("Password", password, maxLength, Place("", GUI.skin.textField, options), true, maskChar); }
 	}
 }

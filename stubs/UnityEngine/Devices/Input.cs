@@ -22,7 +22,7 @@ namespace UnityEngine
 
 	public static class Input
 	{
-		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
 		static List<KeyValuePair<KeyCode, bool>> queued = new List<KeyValuePair<KeyCode, bool>>(), later = new List<KeyValuePair<KeyCode, bool>>();
 		static Vector3 mouse, mouseQueued, mouseDelta;
 		static bool mouseMoved;
@@ -37,40 +37,32 @@ namespace UnityEngine
 
 		internal static void BeginFrame()
 		{
-			down.Clear(); up.Clear(); downOrder.Clear(); mouseDelta = Vector3.zero;
+			down.Clear(); downOrder.Clear(); mouseDelta = Vector3.zero;
 			var now = queued; queued = new List<KeyValuePair<KeyCode, bool>>();
 			var rel = new List<KeyValuePair<KeyCode, bool>>();
 			foreach (var e in now)
 			{
 				if (e.Value) { if (held.Add(e.Key)) { down.Add(e.Key); downOrder.Add(e.Key); } }
-				else if (held.Remove(e.Key)) up.Add(e.Key);
+				else held.Remove(e.Key);
 			}
 			foreach (var e in later) if (down.Contains(e.Key)) rel.Add(e); else queued.Add(e);
 			later = new List<KeyValuePair<KeyCode, bool>>();
 			queued.AddRange(rel);
 			if (mouseMoved) { mouseDelta = mouseQueued - mouse; mouse = mouseQueued; mouseMoved = false; }
 		}
-		internal static void EndFrame() { down.Clear(); up.Clear(); downOrder.Clear(); mouseDelta = Vector3.zero; }
+		internal static void EndFrame() { down.Clear(); downOrder.Clear(); mouseDelta = Vector3.zero; }
 		internal static void Reset()
 		{
-			held.Clear(); down.Clear(); up.Clear(); downOrder.Clear(); queued.Clear(); later.Clear();
+			held.Clear(); down.Clear(); downOrder.Clear(); queued.Clear(); later.Clear();
 			mouse = mouseQueued = mouseDelta = Vector3.zero; mouseMoved = false;
 		}
 
 		public static bool GetKey(KeyCode key) { return held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
-		public static bool GetKey(string name) { return GetKey(Parse(name)); }
-		public static bool GetKeyDown(string name) { return GetKeyDown(Parse(name)); }
-		public static bool GetKeyUp(string name) { return GetKeyUp(Parse(name)); }
 		public static bool GetMouseButton(int button) { return held.Contains(KeyCode.Mouse0 + button); }
-		public static bool GetMouseButtonDown(int button) { return down.Contains(KeyCode.Mouse0 + button); }
-		public static bool GetMouseButtonUp(int button) { return up.Contains(KeyCode.Mouse0 + button); }
 		public static Vector3 mousePosition { get { return mouse; } }
 		public static bool anyKey { get { return held.Count > 0; } }
-		public static bool anyKeyDown { get { return down.Count > 0; } }
 
-		public static float GetAxis(string axisName) { return GetAxisRaw(axisName); }
 		public static float GetAxisRaw(string axisName)
 		{
 			switch (axisName)
@@ -83,24 +75,5 @@ namespace UnityEngine
 			}
 		}
 		static float Pair(KeyCode a, KeyCode b) { return held.Contains(a) || held.Contains(b) ? 1f : 0f; }
-
-		static KeyCode Parse(string name)
-		{
-			string n = name.Replace(" ", "").ToLowerInvariant();
-			switch (n)
-			{
-				case "up": return KeyCode.UpArrow;
-				case "down": return KeyCode.DownArrow;
-				case "left": return KeyCode.LeftArrow;
-				case "right": return KeyCode.RightArrow;
-				case "enter": return KeyCode.Return;
-				case "leftctrl": return KeyCode.LeftControl;
-				case "rightctrl": return KeyCode.RightControl;
-			}
-			if (n.Length == 1 && char.IsDigit(n[0])) return KeyCode.Alpha0 + (n[0] - '0');
-			KeyCode k;
-			if (Enum.TryParse(n, true, out k)) return k;
-			throw new ArgumentException("Input Key named: " + name + " is unknown");
-		}
 	}
 }

@@ -44,14 +44,12 @@ namespace UnityEngine
 
 	public class WWW : IDisposable
 	{
-		public string url { get; private set; }
 		public string text { get; private set; }
 		public string error { get; private set; }
 		public bool isDone { get; private set; }
 		public WWW(string url) : this(url, null) { }
 		public WWW(string url, WWWForm form)
 		{
-			this.url = url;
 			string body, err;
 			Http.Send(url, form, out body, out err);
 			text = body; error = err; isDone = true;
@@ -70,7 +68,6 @@ namespace UnityEngine.Networking
 
 	public class UnityWebRequestAsyncOperation : AsyncOperation
 	{
-		public UnityWebRequest webRequest { get; internal set; }
 	}
 
 	public class UnityWebRequest : IDisposable
@@ -80,27 +77,19 @@ namespace UnityEngine.Networking
 		public string method { get; set; }
 		public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
 		public string error { get; private set; }
-		public bool isDone { get; private set; }
-		public bool isNetworkError { get; private set; }
-		public bool isHttpError { get; private set; }
-		public long responseCode { get; private set; }
 		public bool chunkedTransfer { get; set; }
 		public bool useHttpContinue { get; set; } = true;
 
-		public UnityWebRequest(string url, string method) : this(url, method, null) { }
 		UnityWebRequest(string url, string method, WWWForm form) { this.url = url; this.method = method; this.form = form; }
-		public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET"); }
 		public static UnityWebRequest Post(string uri, WWWForm formData) { return new UnityWebRequest(uri, "POST", formData ?? new WWWForm()); }
 
 		public UnityWebRequestAsyncOperation SendWebRequest()
 		{
 			string body, err;
-			responseCode = Http.Send(url, method == "POST" ? form ?? new WWWForm() : null, out body, out err);
+			Http.Send(url, method == "POST" ? form ?? new WWWForm() : null, out body, out err);
 			if (downloadHandler != null) downloadHandler.text = body;
-			error = err; isDone = true;
-			isNetworkError = responseCode == 0;
-			isHttpError = responseCode >= 400;
-			return new UnityWebRequestAsyncOperation { webRequest = this };
+			error = err;
+			return new UnityWebRequestAsyncOperation();
 		}
 		public void Dispose() { }
 	}

@@ -16,7 +16,6 @@ namespace UnityEngine.Events
 	{
 		public UnityEvent() { }
 		public void AddListener(UnityAction call) { calls.Add(call); }
-		public void RemoveListener(UnityAction call) { calls.Remove(call); }
 		public void Invoke() { foreach (var c in calls.ToArray()) c(); }
 	}
 }
@@ -51,13 +50,11 @@ namespace UnityEngine.UI
 	public class Text : MaskableGraphic
 	{
 		public string text { get; set; } = "";
-		public int fontSize { get; set; } = 14;
 	}
 
 	public class Image : MaskableGraphic
 	{
 		public Sprite sprite { get; set; }
-		public float fillAmount { get; set; } = 1f;
 	}
 
 	public class Selectable : UIBehaviour
@@ -78,7 +75,6 @@ namespace UnityEngine.UI
 		public string text { get; set; } = "";
 		public bool isFocused { get { return focused == this && isActiveAndEnabled; } }
 		public void ActivateInputField() { focused = this; }
-		public void DeactivateInputField() { if (focused == this) focused = null; }
 		public override void Select() { focused = this; }
 	}
 
