@@ -25,8 +25,6 @@ namespace Zalritor
 		void Awake()
 		{
 			if (!cam)
-				cam = GetComponent<Camera>();
-			if (!cam)
 				cam = GetComponentInChildren<Camera>();
 			if (!cam)
 				cam = Camera.main;

@@ -72,20 +72,6 @@ namespace Zalritor
 				g.canvasGame.txtClock.text = Game.getClockTxt((float)g.curTimeLeft, false);
 		}
 
-		List<Player> allPlayers()
-		{
-			Game g = Game.s;
-			List<Player> list = new List<Player>();
-			if (g.client)
-				list.Add(g.client);
-			if (g.otherPlayers != null)
-				list.AddRange(g.otherPlayers);
-			if (g.botManager)
-				list.AddRange(g.botManager.bots);
-			list.RemoveAll(p => p == null);
-			return list;
-		}
-
 		public void saveMyXP()
 		{
 			Game g = Game.s;
@@ -102,12 +88,12 @@ namespace Zalritor
 
 		public void sortThePlayerList()
 		{
-			sortedPlayerList = allPlayers().OrderByDescending(p => p.flagsWon).ThenByDescending(p => p.killsWon).ToList();
+			sortedPlayerList = Game.s.getAllPlayers().OrderByDescending(p => p.flagsWon).ThenByDescending(p => p.killsWon).ToList();
 		}
 
 		public void resetAllPlayerBattleProps()
 		{
-			foreach (Player p in allPlayers())
+			foreach (Player p in Game.s.getAllPlayers())
 			{
 				p.killsWon = 0;
 				p.flagsWon = 0;

@@ -13,8 +13,6 @@ namespace Zalritor
 		void Awake()
 		{
 			s = this;
-			if (victimHomes == null)
-				victimHomes = new List<Building>();
 		}
 
 		// Nearest home entrance point: with goal=false the "Entrance" points around the homes,

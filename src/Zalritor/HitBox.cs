@@ -8,11 +8,6 @@ namespace Zalritor
 		public float damageCoef = 1;
 		[HideInInspector] public PlayerEntity entity;
 
-		void Awake()
-		{
-			entity = GetComponentInParent<PlayerEntity>();
-		}
-
 		public void applyDamage(float damage, mgProjectile projectile)
 		{
 			if (!entity)

@@ -7,7 +7,6 @@ namespace Zalritor
 	{
 		[HideInInspector] public mgCar car;
 		[HideInInspector] public bool occupied;
-		[HideInInspector] public int rank;
 
 		public void enterCar(mgCar _car)
 		{
@@ -23,7 +22,7 @@ namespace Zalritor
 
 		public void rankWon()
 		{
-			rank = ++Game.rankCount;
+			int rank = ++Game.rankCount;
 			mgCar c = car ? car : GetComponent<mgCar>();
 			if (c)
 			{

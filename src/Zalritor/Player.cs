@@ -10,7 +10,6 @@ namespace Zalritor
 		[HideInInspector] public bool isBot;
 		[HideInInspector] public int photonID;
 		[HideInInspector] public int actorID;
-		[HideInInspector] public int carNum;
 		[HideInInspector] public string nickname = string.Empty;
 		[HideInInspector] public string teamName = string.Empty;
 		[HideInInspector] public string enemyTeamName = string.Empty;
@@ -36,7 +35,6 @@ namespace Zalritor
 			this.isClient = isClient;
 			this.photonID = photonID;
 			this.actorID = actorID;
-			this.carNum = carNum;
 			this.isBot = isBot;
 			tf = transform;
 			isActive = true;

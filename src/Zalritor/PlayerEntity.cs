@@ -172,17 +172,9 @@ namespace Zalritor
 				player.cFreezeMode--;
 		}
 
+		// mgCar's override shows the blast; nothing calls it on other entities.
 		public virtual void showDamageBlast(PlayerEntity fromEntity, Vector3 pos, int weaponNum = 0)
 		{
-			if (gun == null || gun.weapons == null || weaponNum >= gun.weapons.Length || gun.weapons[weaponNum] == null)
-				return;
-			GameObject projObj = gun.weapons[weaponNum].projectileObj;
-			mgProjectile proj = projObj ? projObj.GetComponent<mgProjectile>() : null;
-			if (proj == null || proj.damageBlasts == null || proj.damageBlasts.Length < 2)
-				return;
-			int side = (fromEntity && fromEntity.player && fromEntity.player.teamNameEnum == TeamName.Blue) ? 0 : 1;
-			GameObject blast = Instantiate(proj.damageBlasts[side], pos, Quaternion.identity);
-			Destroy(blast, 2f);
 		}
 
 		public void assignRecentHitInfo(Vector3 pos, Vector3 vel)

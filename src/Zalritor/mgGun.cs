@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Zalritor
 {
 	// Vehicle guns: the local client fires its weapons with mouse button 0 at the centre of the
-	// screen; bots call fire()/fireAt(). Ammo comes back one shot per rechargeSecs.
+	// screen. Ammo comes back one shot per rechargeSecs.
 	public class mgGun : MonoBehaviour
 	{
 		public WeaponLauncher[] weapons;
@@ -69,17 +69,10 @@ namespace Zalritor
 					w.cAmmo++;
 		}
 
-		public void fireAt(Vector3 target)
-		{
-			aimPos = target;
-			fire();
-		}
-
 		public void fire()
 		{
 			if (Time.time - lastFireTime < fireInterval)
 				return;
-			findOwner();
 			if (!player || !player.curEntity)
 				return;
 			lastFireTime = Time.time;

@@ -17,7 +17,7 @@ namespace Zalritor.Server
     public class GameServer
     {
         class Account { public string login, password, nickname, countryCode = string.Empty; public int xp; }
-        class Message { public int id; public string ip, login, nickname, msg; public DateTime time; }
+        class Message { public int id; public string ip, login, nickname, msg; }
         class Blocks { public List<string> ips = new List<string>(), logins = new List<string>(); }
         class LobbyPlayer { public string nickname; public DateTime seen; }
 
@@ -25,7 +25,7 @@ namespace Zalritor.Server
         const int lobbyTimeoutSeconds = 60, chatHistory = 50, leadersCount = 100;
         static readonly JsonSerializerOptions jsonOptions = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
-        readonly string newsPath;
+        readonly string newsPath = Path.Combine(AppContext.BaseDirectory, "news.txt");
         readonly Dictionary<string, Account> accounts = new Dictionary<string, Account>();
         readonly List<Message> messages = new List<Message>();
         readonly Dictionary<string, LobbyPlayer> lobby = new Dictionary<string, LobbyPlayer>();
@@ -34,11 +34,6 @@ namespace Zalritor.Server
         int lastMsgID, guestCount, status;
         HttpListener listener;
         Thread thread;
-
-        public GameServer(string newsPath = null)
-        {
-            this.newsPath = newsPath ?? Path.Combine(AppContext.BaseDirectory, "news.txt");
-        }
 
         /// <summary>0 = any free port; returns the port bound on 127.0.0.1.</summary>
         public int Start(int port)
@@ -164,9 +159,6 @@ namespace Zalritor.Server
                 case "log.php":
                     Console.WriteLine("log.php [" + f["gameVersion"] + "] " + f["formLogin"] + " (" + f["formNickname"] + ") from " + ip + ": " + f["cause"]);
                     return "success";
-                case "reportPlayer.php":
-                    Console.WriteLine("reportPlayer.php from " + ip + ": " + string.Join("&", f.AllKeys.Select(k => k + "=" + f[k])));
-                    return "success";
                 case "chat.php":
                     return chat(f, ip);
             }
@@ -237,7 +229,7 @@ namespace Zalritor.Server
                     if (a == null) return fail("noAccount");
                     if (bans.Contains(login)) return fail("chatBanned");
                     if (text.Length == 0) return fail("emptyMessage", 400);
-                    messages.Add(new Message { id = ++lastMsgID, ip = ip, login = login, nickname = a.nickname, msg = text, time = DateTime.UtcNow });
+                    messages.Add(new Message { id = ++lastMsgID, ip = ip, login = login, nickname = a.nickname, msg = text });
                     touch(login);
                     return "success";
                 case "addLobbyPlayer":
