@@ -35,7 +35,8 @@ namespace MapMagicExternalGenerators
         /// </summary>
         public override float Generate(float x, float frequency)
         {
-            int i0 = Mathf.FloorToInt(x * frequency);
+            x *= frequency;
+            int i0 = Mathf.FloorToInt(x);
             int i1 = i0 + 1;
             float x0 = x - i0;
             float x1 = x0 - 1.0f;

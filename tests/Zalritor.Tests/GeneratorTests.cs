@@ -87,9 +87,9 @@ namespace Zalritor.Tests
             {
                 for (float y = -3; y < 3; y += 0.53f)
                 {
-                    float n1 = a.Generate(x, 1f), n2 = a.Generate(x, y, 0.3f), n3 = a.Generate(x, y, x * 0.5f - y, 0.7f);
+                    float n1 = a.Generate(x, 0.5f), n2 = a.Generate(x, y, 0.3f), n3 = a.Generate(x, y, x * 0.5f - y, 0.7f);
                     foreach (float n in new[] { n1, n2, n3 }) Assert.InRange(n, -1f, 1f);
-                    Assert.Equal(n1, b.Generate(x, 1f));
+                    Assert.Equal(n1, b.Generate(x, 0.5f));
                     Assert.Equal(n2, b.Generate(x, y, 0.3f));
                     Assert.Equal(n3, b.Generate(x, y, x * 0.5f - y, 0.7f));
                     if (n2 != c.Generate(x, y, 0.3f)) seedMatters = true;
