@@ -287,7 +287,7 @@ namespace Zalritor {
 								GUILayout.BeginHorizontal(); 
 									GUILayout.Label("Login:",  GUILayout.Width(width/2)); 
 									formLogin = GUILayout.TextArea(formLogin, 24);
-									formLogin = System.Text.RegularExpressions.Regex.Replace(formLogin, "[^a-zA-Z0-9 ]", string.Empty);
+									formLogin = System.Text.RegularExpressions.Regex.Replace(formLogin, "[^a-zA-Z0-9_ ]", string.Empty);
 								GUILayout.EndHorizontal();
 								GUILayout.BeginHorizontal(); 
 									GUILayout.Label("Pass:",  GUILayout.Width(width/2)); 

@@ -105,11 +105,7 @@ namespace Zalritor.Tests
             Other("other", "Other Guy", OtherIP, "bad words");
             Other("pal", "Pal", PalIP, "nice game");
             LoadSplash();
-            // the form keeps only letters, digits and spaces: the admin's login comes in another way
-            phpLogin.formLogin = "site_admin";
-            phpLogin.formPassword = "adminpw";
-            phpLogin.s.startLogin();
-            Until(() => phpLogin.logged, 3, "the admin's login");
+            SignIn("site_admin", "adminpw");
             Until(() => SuperChat.s.isAdmin, 1, "the admin check");
             Say("order please");
             Until(() => Shown("bad words") && Shown("nice game") && Shown("order please"), 2, "the messages");
