@@ -173,7 +173,7 @@ namespace Zalritor {
 				showWelcome();
 			}
 
-			if( ! useIdNet)
+			if( ! useIdNet && loggedWithIP.Length == 0)
 				phpLogin.formLogin = PlayerPrefs.GetString("savedLogin");
 
 			assignNickname = "Noob "+UnityEngine.Random.Range(1,9999);

@@ -78,6 +78,21 @@ namespace Zalritor.Tests
             Assert.StartsWith("Welcome, Guest 1 (Guest)!\nLevel 0", Info());
             Assert.True(Host.RunUntil(() => PhotonNetwork.connected, 2));
 
+            // back from the Garage to Splash, the guest keeps its login and the upgrade bought under it
+            Click("Garage");
+            Host.Frame();
+            Assert.True(Host.ClickAt(395, 155));
+            Host.RunFrames(2);
+            Click("Back");
+            Host.RunSeconds(1);
+            Assert.Equal("127.0.0.1", phpLogin.formLogin);
+            Click("Garage");
+            Host.Frame();
+            Assert.Contains("statsDots1", Screen());
+            Assert.Contains("$490", Screen());
+            Click("Back");
+            Host.RunSeconds(1);
+
             Post("playerUpdate.php", "127.0.0.9", "login", "127.0.0.1", "honorPoints", "40000");
             Click("Log Out");
             Assert.Equal("", phpLogin.formLogin);
