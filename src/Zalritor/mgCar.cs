@@ -226,6 +226,7 @@ public class mgCar : PlayerEntity
 		recordSpeed = 0;
 		isVehicle = true;
 	    emptyMass = rb.mass;
+		colorRenderers = Array.FindAll(GetComponentsInChildren<MeshRenderer>(), r => r.sharedMaterial != null && r.sharedMaterial.name.StartsWith("ColorMe"));
 
 		if(carType==CarType.Jet)
 			jetParams = GetComponent<JetParams>();

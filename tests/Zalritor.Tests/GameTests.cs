@@ -290,6 +290,9 @@ namespace Zalritor.Tests
             Assert.Equal(new Vector3(0, 1, 360), G.flagRed.transform.position);
 
             mgCar bot = Bot("red", new Vector3(0, 0.8f, -330), 180);
+            // each car's "ColorMe" body is tinted with its team's colour
+            Assert.Equal(new Color(0.5f, 0.5f, 0.9f), car.transform.Find("Body").GetComponent<MeshRenderer>().sharedMaterial.color);
+            Assert.Equal(new Color(0.9f, 0.5f, 0.5f), bot.transform.Find("Body").GetComponent<MeshRenderer>().sharedMaterial.color);
             Until(() => bot.flagAttached, 4, "the bot's grab");
             Assert.Same(G.flagBlue, bot.flagAttached);
             Place(bot, new Vector3(0, 0.8f, 325));
