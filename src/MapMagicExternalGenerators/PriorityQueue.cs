@@ -140,8 +140,9 @@ namespace MapMagicExternalGenerators
                 throw new ArgumentNullException("The item is invalid!");
             }
 
-            // An Index equal to Count points one past the end, so no stored item can sit there.
-            if (items.Count == 0 || items.Count == item.Index)
+            // An Index at or past Count (left by a Dequeue, Remove or Clear) names no slot, so no
+            // stored item can sit there.
+            if (items.Count == 0 || item.Index >= items.Count)
             {
                 return false;
             }

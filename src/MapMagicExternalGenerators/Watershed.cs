@@ -59,9 +59,9 @@ namespace MapMagicExternalGenerators
             // terrainHeight 200 gives 0.01.
             float level = sourceLevel / MapMagic.MapMagic.instance.terrainHeight;
 
-            // The grid is sized by the rect's maximum corner and indexed by absolute coordinates,
-            // so cells below rect.Min stay null.
-            grid = new AStar.Node[end.x, end.z];
+            // The grid is sized by the rect and indexed from rect.Min, so grid points, the sample
+            // cell and the path are tile-local.
+            grid = new AStar.Node[end.x - start.x, end.z - start.z];
             width = (uint)grid.GetLength(0);
             height = (uint)grid.GetLength(1);
 
@@ -69,7 +69,7 @@ namespace MapMagicExternalGenerators
             {
                 for (int x = start.x; x < end.x; x += 1)
                 {
-                    grid[x, z] = new AStar.Node(x, z, src[x, z] < src[10, 40]*1.02f, src[x,z]); // we store the original height value in the node too for the river edge detection later
+                    grid[x - start.x, z - start.z] = new AStar.Node(x - start.x, z - start.z, src[x, z] < src[start.x + 10, start.z + 40]*1.02f, src[x,z]); // we store the original height value in the node too for the river edge detection later
                     dst[x, z] = src[x, z]; // Copy heigthmap for later modification
 
                     if (src[x, z] >= level) { sources[x,z] = 1; }
@@ -93,8 +93,8 @@ namespace MapMagicExternalGenerators
             // Pathfinding
             AStar astar = new AStar(grid, new AStar.Heuristics(CalculateTraversalCost));
             // this.start and this.end are the GUI-set Vector2 fields, not the locals holding the
-            // rect corners. Their y becomes the point's second coordinate, which indexes z in the
-            // grid.
+            // rect corners, counted from rect.Min. Their y becomes the point's second coordinate,
+            // which indexes z in the grid.
             var track = astar.FindPath(new AStar.Point((int)this.start.x, (int)this.start.y), new AStar.Point((int)this.end.x, (int)this.end.y));
 
             // Carve river bed
@@ -103,8 +103,8 @@ namespace MapMagicExternalGenerators
             // carved as a neighbour ends up lower still.
             foreach (var point in track)
             {
-                dst[point.X, point.Y] = dst[point.X, point.Y] - N;
-                rivers[point.X, point.Y] = rivers[point.X, point.Y];
+                dst[point.X + start.x, point.Y + start.z] = dst[point.X + start.x, point.Y + start.z] - N;
+                rivers[point.X + start.x, point.Y + start.z] = 1;
             }
 
             // Checked again because the tile may be stopped during the path search; in that case
@@ -177,13 +177,13 @@ namespace MapMagicExternalGenerators
                     float dist = distx + distz;
 
                     // load src height and add a couple units for the riverbed
-                    float val = dst[neighbor.X, neighbor.Y] - N;
+                    float val = dst[neighbor.X + dst.rect.offset.x, neighbor.Y + dst.rect.offset.z] - N;
                     // (W - dist) / W is float division, and the net change is -N * sqrt((W - dist)
                     // / W). With W = 4 and N = 0.0225, dist 1 lowers the cell by about 0.0195 and
                     // dist 2 by about 0.0159.
                     float output = val + N * (1 - Mathf.Sqrt((((W - dist) / W))));
 
-                    dst[neighbor.X, neighbor.Y] = output;
+                    dst[neighbor.X + dst.rect.offset.x, neighbor.Y + dst.rect.offset.z] = output;
 
                     // Each cell is carved at most once, by the first path point that reaches it.
                     carved.Add(neighbor);

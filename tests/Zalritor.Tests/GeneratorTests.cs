@@ -7,13 +7,13 @@ namespace Zalritor.Tests
 {
     public class GeneratorTests
     {
-        // A low plain (0.005) with a high square hill (0.5) at x, z in [20, 40).
-        static MapMagic.Matrix Heights()
+        // A low plain (0.005) with a high square hill (0.5) at local x, z in [20, 40), on a tile at (ox, oz).
+        static MapMagic.Matrix Heights(int ox = 0, int oz = 0)
         {
-            var m = new MapMagic.Matrix(new MapMagic.CoordRect(0, 0, 64, 64));
+            var m = new MapMagic.Matrix(new MapMagic.CoordRect(ox, oz, 64, 64));
             for (int z = 0; z < 64; z++)
                 for (int x = 0; x < 64; x++)
-                    m[x, z] = x >= 20 && x < 40 && z >= 20 && z < 40 ? 0.5f : 0.005f;
+                    m[ox + x, oz + z] = InHill(x, z) ? 0.5f : 0.005f;
             return m;
         }
 
@@ -30,20 +30,25 @@ namespace Zalritor.Tests
             o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
         }
 
+        static Watershed Generate(MapMagic.Chunk tile, MapMagic.Matrix src)
+        {
+            var ws = new Watershed();
+            SetPrivate(ws, "start", new UnityEngine.Vector2(2, 2));
+            SetPrivate(ws, "end", new UnityEngine.Vector2(60, 60));
+            var feed = new MapMagic.Generator.Output("Height", MapMagic.Generator.InoutType.Map);
+            feed.SetObject(tile, src);
+            ws.input.Link(feed);
+            ws.Generate(tile);
+            return ws;
+        }
+
         [Fact]
         public void WatershedMarksSourcesEdgesAndCarvesRiverAlongPath()
         {
             MapMagic.MapMagic.instance = new MapMagic.MapMagic { terrainHeight = 200 };
             var src = Heights();
-            var ws = new Watershed();
-            SetPrivate(ws, "start", new UnityEngine.Vector2(2, 2));
-            SetPrivate(ws, "end", new UnityEngine.Vector2(60, 60));
-            var feed = new MapMagic.Generator.Output("Height", MapMagic.Generator.InoutType.Map);
             var tile = new MapMagic.Chunk();
-            feed.SetObject(tile, src);
-            ws.input.Link(feed);
-
-            ws.Generate(tile);
+            var ws = Generate(tile, src);
 
             var dst = (MapMagic.Matrix)ws.output.GetObject(tile);
             var sources = (MapMagic.Matrix)ws.sourceOut.GetObject(tile);
@@ -55,7 +60,7 @@ namespace Zalritor.Tests
             Assert.True(rivers[20, 30] > 0);
             Assert.True(rivers[30, 39] > 0);
             Assert.Equal(0f, rivers[30, 30]);
-            Assert.Equal(0f, rivers[5, 5]);
+            Assert.Equal(0f, rivers[62, 2]);
 
             // the same search Watershed runs: plain cells are walkable, the hill is not
             var grid = new AStar.Node[64, 64];
@@ -71,9 +76,17 @@ namespace Zalritor.Tests
                 if (i > 0) Assert.Equal(1, Math.Max(Math.Abs(path[i].X - path[i - 1].X), Math.Abs(path[i].Y - path[i - 1].Y)));
                 // every path cell is lowered by at least N = 0.0225
                 Assert.True(dst[path[i].X, path[i].Y] <= src[path[i].X, path[i].Y] - 0.0225f + 1e-6f);
+                Assert.Equal(1f, rivers[path[i].X, path[i].Y]);
             }
             Assert.Equal(src[62, 2], dst[62, 2]);
             Assert.Empty(new AStar(grid, Octile).FindPath(new AStar.Point(2, 2), new AStar.Point(30, 30)));
+
+            // the same hill on a tile at negative world coordinates gives the same river, shifted
+            var far = new MapMagic.Chunk();
+            var shifted = (MapMagic.Matrix)Generate(far, Heights(-128, -64)).output.GetObject(far);
+            for (int z = 0; z < 64; z++)
+                for (int x = 0; x < 64; x++)
+                    Assert.Equal(dst[x, z], shifted[x - 128, z - 64]);
         }
 
         [Fact]
@@ -126,6 +139,11 @@ namespace Zalritor.Tests
             Assert.Equal(new[] { 0, 2, 3, 5, 6, 7 }, order);
             Assert.Throws<InvalidOperationException>(() => queue.Dequeue());
             Assert.Throws<InvalidOperationException>(() => queue.Peek());
+
+            // items taken out keep their old Index; they go back in while the queue is smaller
+            foreach (var item in items) queue.Enqueue(item);
+            Assert.Equal(0, queue.Dequeue().Priority);
+            Assert.Equal(6, queue.Count);
         }
     }
 }
