@@ -39,7 +39,7 @@ namespace Zalritor
         [System.NonSerialized] public bool isAdmin;
         /// <summary>
         /// Highest message id seen; sent with each poll so the server returns only newer messages.
-        /// Reset to 0 on logout so a new login reloads history.
+        /// Reset to 0 on logout, with the shown messages destroyed, so a new login reloads history.
         /// </summary>
         int   lastMsgID;
         /// <summary>
@@ -83,6 +83,8 @@ namespace Zalritor
             phpLogin.OnLoggedOut.AddListener(() =>
             {
                 lastMsgID = 0;
+                foreach (MsgBtn msgBtn in msgBtns)
+                    Destroy(msgBtn.gameObject);
                 chatPanel.SetActive(false);
             });
         }
@@ -319,8 +321,9 @@ namespace Zalritor
                 print(www.error + ":" + www.text());
             }
 
-            // Polls right away so the sent message shows without waiting for the next cycle.
-            StartCoroutine(getLobbyChat());
+            // Polls right away, unless a poll is under way, so the sent message shows without
+            // waiting for the next cycle.
+            startGetLobbyChat();
         }
 
         public void startAddLobbyPlayer()

@@ -55,11 +55,19 @@ namespace Zalritor.Tests
             Until(() => Shown("second"), 5.1f, "the next poll");
 
             Say("what the fuck~");
+            SuperChat.s.startGetLobbyChat(); // a poll under way as the message goes
             Until(() => Shown("what the"), 1, "my message");
+            Host.RunFrames(2);
             Assert.Equal("[0] [Guest 1] what the ♥-", Msg("what the").msgText);
             Assert.Equal("", SuperChat.s.inputField.text);
             Assert.Equal(3, SuperChat.s.msgBtns.Count);
             Assert.Contains("what the ♥-", ChatCmd("other", "getLobbyChat", OtherIP, "lastMsgID", "2"));
+
+            // logged out and in again, the history is shown once
+            Click("Log Out");
+            PlayAsGuest();
+            Host.RunSeconds(1);
+            Assert.Equal(3, SuperChat.s.msgBtns.Count);
             NoErrors();
         }
 
