@@ -254,10 +254,10 @@ namespace Zalritor
 					break;
 				}
 				// Each entry reads name,xp,country; an entry without a comma is skipped, and one
-				// with exactly two fields would throw on index 2.
+				// with exactly two fields has no country, so it gets the "XX" flag below.
 				if (text.Split(',').Length > 1)
 				{
-					string text2 = text.Split(',')[2];
+					string text2 = (text.Split(',').Length > 2) ? text.Split(',')[2] : string.Empty;
 					string text3 = text.Split(',')[0];
 					Sprite sprite = null;
 					if (countryDetection != null)
@@ -821,10 +821,11 @@ namespace Zalritor
 			www.chunkedTransfer = false;
 			www.useHttpContinue = false;
 			yield return www.SendWebRequest();
-			// On error the coroutine ends before Dispose is called.
+			// On error the coroutine disposes the request and ends.
 			if (mgExtensions.hasError(www))
 			{
 				splashUI.newsText.text = www.error + "\n(Sorry)\n Cannot connect at this time.\nPlease try again later.";
+				www.Dispose();
 				yield break;
 			}
 			splashUI.newsText.text = mgExtensions.text(www);

@@ -133,6 +133,7 @@ namespace Zalritor
             }
 
             string text = www.text();
+            www.Dispose();
             // The reply is a bare string: "true" grants admin, "chatBanned" sets the ban flag,
             // anything else clears both.
             isAdmin = text == "true";
@@ -207,6 +208,7 @@ namespace Zalritor
                         break;
                 }
             }
+            www.Dispose();
         }
 
 
@@ -320,6 +322,7 @@ namespace Zalritor
             {
                 print(www.error + ":" + www.text());
             }
+            www.Dispose();
 
             // Polls right away, unless a poll is under way, so the sent message shows without
             // waiting for the next cycle.
@@ -387,6 +390,7 @@ namespace Zalritor
             }
 
             string t = www.text();
+            www.Dispose();
 
             // Nicknames arrive separated by '~'; SendChat swaps '~' out of messages for the same
             // reason. Empty pieces from a trailing separator are skipped below.
@@ -402,7 +406,8 @@ namespace Zalritor
                             .Replace(nickname, " ", "_") + "\n";
                 }
             }
-            SplashUI.s.tLobbyNicknames.text = finalNicknames;
+            if (SplashUI.s)
+                SplashUI.s.tLobbyNicknames.text = finalNicknames;
         }
 
         public void startRemoveLobbyPlayer()

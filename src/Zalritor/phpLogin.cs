@@ -124,6 +124,7 @@ namespace Zalritor {
 				print("SUCCESSFULLY LOGGED DISCONNECT: "+disconnectCause);
 				disconnectCause = string.Empty;
 			}
+			www.Dispose();
 			yield return new WaitForSeconds(1);
 			loggingDisconnect = false;
 		}
@@ -515,6 +516,7 @@ namespace Zalritor {
 							logged = false;
 							loggedWithIP = string.Empty;
 							lockForms = true;
+							www.Dispose();
 							yield break;
 						case "missingLoginOrPass":
 							formText = "PROBLEM!\nYou must enter your Login and Password!";
@@ -527,6 +529,7 @@ namespace Zalritor {
 							if(useIdNet){
 								print ("noAccount, so Create new account:"+formLogin+":"+formNickname);
 								guiMode = "newAccount";
+								www.Dispose();
 								startLogin();
 								yield break;	//end function immediately
 							}else{
@@ -582,6 +585,7 @@ namespace Zalritor {
 				www2.Dispose();
 				yield break;
 			} 
+			www2.Dispose();
 			
 			playerChatBlockData = JsonUtility.FromJson<PlayerChatBlockData>(response);
 			
@@ -809,6 +813,7 @@ namespace Zalritor {
 			if(www.hasError()) {
 				print("countryCode DB ERROR:"+www.error+":"+www.text());
 			}
+			www.Dispose();
 			yield break;
 		}
 
