@@ -39,7 +39,7 @@ namespace Zalritor
         [System.NonSerialized] public bool isAdmin;
         /// <summary>
         /// Highest message id seen; sent with each poll so the server returns only newer messages.
-        /// Reset to 0 on logout so a new login reloads history.
+        /// Reset to 0 on logout, with the shown messages destroyed, so a new login reloads history.
         /// </summary>
         int   lastMsgID;
         /// <summary>
@@ -83,6 +83,8 @@ namespace Zalritor
             phpLogin.OnLoggedOut.AddListener(() =>
             {
                 lastMsgID = 0;
+                foreach (MsgBtn msgBtn in msgBtns)
+                    Destroy(msgBtn.gameObject);
                 chatPanel.SetActive(false);
             });
         }
@@ -131,6 +133,7 @@ namespace Zalritor
             }
 
             string text = www.text();
+            www.Dispose();
             // The reply is a bare string: "true" grants admin, "chatBanned" sets the ban flag,
             // anything else clears both.
             isAdmin = text == "true";
@@ -205,6 +208,7 @@ namespace Zalritor
                         break;
                 }
             }
+            www.Dispose();
         }
 
 
@@ -318,9 +322,11 @@ namespace Zalritor
             {
                 print(www.error + ":" + www.text());
             }
+            www.Dispose();
 
-            // Polls right away so the sent message shows without waiting for the next cycle.
-            StartCoroutine(getLobbyChat());
+            // Polls right away, unless a poll is under way, so the sent message shows without
+            // waiting for the next cycle.
+            startGetLobbyChat();
         }
 
         public void startAddLobbyPlayer()
@@ -384,6 +390,7 @@ namespace Zalritor
             }
 
             string t = www.text();
+            www.Dispose();
 
             // Nicknames arrive separated by '~'; SendChat swaps '~' out of messages for the same
             // reason. Empty pieces from a trailing separator are skipped below.
@@ -399,7 +406,8 @@ namespace Zalritor
                             .Replace(nickname, " ", "_") + "\n";
                 }
             }
-            SplashUI.s.tLobbyNicknames.text = finalNicknames;
+            if (SplashUI.s)
+                SplashUI.s.tLobbyNicknames.text = finalNicknames;
         }
 
         public void startRemoveLobbyPlayer()
