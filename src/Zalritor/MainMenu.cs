@@ -389,10 +389,9 @@ namespace Zalritor
 									component.interactable = false;
 									continue;
 								}
-								// In Find mode a room counts as full at MaxPlayers - 1, while the
-								// lobby list below uses MaxPlayers - 2; the two thresholds differ
-								// by one seat.
-								if (roomInfo.PlayerCount >= roomInfo.MaxPlayers - 1)
+								// A room counts as full at MaxPlayers - 2, as in the lobby list
+								// below.
+								if (roomInfo.PlayerCount >= roomInfo.MaxPlayers - 2)
 								{
 									component2.text = "[FULL]";
 									component.interactable = false;

@@ -196,7 +196,7 @@ namespace Zalritor
                     case "ban":
                     case "block":
                         // Removes every shown message from the same IP, not just the one clicked.
-                        // Destroyed buttons stay in msgBtns.
+                        // Destroyed buttons stay in msgBtns until their OnDestroy removes them.
                         for (int i = 0; i < msgBtns.Count; i++)
                         {
                             if (msgBtns[i].ip == msgBtn.ip)

@@ -89,11 +89,11 @@ namespace Zalritor.Tests
             Click("Find");
             Host.RunSeconds(1);
             Assert.Equal(new[] {
-                "Open|Ann|BioDome||True", "Open|Bob|BioDome||True", "Eight|Dee|BioDome||True",
+                "Open|Ann|BioDome||True", "Open|Bob|BioDome||True", "Eight|Dee|BioDome|[FULL]|False",
                 "Pros|Eve|BioDome| Min:5|False", "Nine|Fay|BioDome|[FULL]|False" }, Rows());
-            Click("Eight");
+            Click("Open");
             Assert.Equal("Garage", Scene());
-            Assert.Equal("Eight", MainMenu.chosenRoomName);
+            Assert.Equal("Open", MainMenu.chosenRoomName);
             NoErrors();
         }
 
