@@ -75,9 +75,9 @@ public class Victim : MonoBehaviour, IPassenger {
         curEntity.spawnTF = new GameObject().transform;
         curEntity.spawnTF.position = curEntity.tf.position;
         curEntity.spawnTF.rotation = curEntity.tf.rotation;
-		// Each later victim is one unit slower, so with the default speed of 10 the victim with id
-		// 5 moves at 5 and an id of 10 or more leaves zero or negative thrust.
-		speed -= id * 1; // according to playerCount
+		// Victims are up to four units slower by id, so with the default speed of 10 the victim with
+		// id 4 moves at 6 and the one with id 5 at 10 again.
+		speed -= (id % 5) * 1; // according to playerCount
 		if ( Game.s.isSoccerGame ) {
 			// In soccer games even ids chase the ball and odd ids chase the tagged player.
 			if ( (id % 2) == 0 ) {
@@ -388,6 +388,7 @@ public class Victim : MonoBehaviour, IPassenger {
 		if (savior.drivingCar.passengers.Count == savior.drivingCar.maxPassengers ) {
 			print(id+" cannot enter hold zone because there is already max passengers in savior vehicle!");
 			holdZoneTF = null;
+			rb.detectCollisions = true;
 			return;
 		}
 		savior.drivingCar.addPassenger(player);
@@ -431,15 +432,15 @@ public class Victim : MonoBehaviour, IPassenger {
 		holdZoneTF = null;
 		inHoldZone = false;
 		runningToSavior = false;
-		// The delay keeps collisions off for 0.1 s, but the detectCollisions call below turns them
-		// back on at once anyway.
+		// The delay keeps collisions off for 0.1 s, so the victim does not collide with the vehicle
+		// it is leaving.
 		setPhysicsActive(true, 0.1f);
 		curEntity.assignTarget(null);
 		// The victim inherits the car's velocity so it does not appear to be flung backward when
 		// it gets out.
 		rb.velocity = savior.drivingCar.rb.velocity;
 		rb.AddForce((tf.forward + Vector3.up) * rb.mass * 2, ForceMode.Impulse);
-		rb.detectCollisions = true;
+		rb.detectCollisions = false;
 		Game.s.informBottom("");
 	}
 

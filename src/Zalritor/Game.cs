@@ -724,7 +724,7 @@ namespace Zalritor
 
             int tmpInt = PlayerPrefs.GetInt("ScreenResIndexPlusOne" + title);
 
-            if (tmpInt == 0)
+            if (tmpInt == 0 || tmpInt > screenResolutions.Length)
             {
                 setPlayerPreferredScreenResolutionIndex(screenResolutions.Length);
             }
@@ -742,7 +742,10 @@ namespace Zalritor
 
         public void applyPlayerPreferredScreenResolutionToFullScreen()
         {
-            Screen.SetResolution(s.screenResolutions[playerPreferredScreenResolutionIndexPlusOne - 1].width, s.screenResolutions[playerPreferredScreenResolutionIndexPlusOne - 1].height, true);
+            if (playerPreferredScreenResolutionIndexPlusOne > 0)
+            {
+                Screen.SetResolution(s.screenResolutions[playerPreferredScreenResolutionIndexPlusOne - 1].width, s.screenResolutions[playerPreferredScreenResolutionIndexPlusOne - 1].height, true);
+            }
         }
 
         List<string> getListForTxt(TextAsset txtAsset)
@@ -1615,6 +1618,7 @@ namespace Zalritor
                 print("isSinglePlayer: curXP=" + phpLogin.curXP);
                 PlayerPrefs.SetInt("xp", phpLogin.curXP);
                 savingData = false;
+                callSavedXPCallback();
                 return; //Do not attempt to contact server
             }
             else if (phpLogin.isGuest)
@@ -1622,6 +1626,7 @@ namespace Zalritor
                 print("WARNING: phpLogin Failed to login with IP, so unable to save data!");
                 informBottom("You must Login to save XP!");
                 savingData = false;
+                callSavedXPCallback();
                 return; //Do not attempt to contact server
             }
 
@@ -1635,6 +1640,18 @@ namespace Zalritor
                 informBottom("...Please Wait...");
                 print("No XP Earned");
                 savingData = false;
+                callSavedXPCallback();
+            }
+        }
+
+        // Calls the waiting caller's callback once, whether or not the server was asked.
+        void callSavedXPCallback()
+        {
+            SavedXPCallback callback = savedXPCallback;
+            savedXPCallback = null;
+            if (callback != null)
+            {
+                callback();
             }
         }
 
@@ -1712,12 +1729,10 @@ namespace Zalritor
 
             }
             
+            post.Dispose();
             savingData = false;
 
-            if (savedXPCallback != null)
-            {
-                savedXPCallback();
-            }
+            callSavedXPCallback();
             print("DONE!  savingData=" + savingData);
         }
 

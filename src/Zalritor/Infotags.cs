@@ -28,6 +28,8 @@ namespace Zalritor
 		for (int i =0; i < panelRedTeam.childCount; i++)
 		{
 			playerInfoTxtsRed[i] = panelRedTeam.GetChild(i).GetComponent<Text>();
+			if (!playerInfoTxtsRed[i])
+				continue;
 			playerInfoTxtsRed[i].text = string.Empty;
 			GameObject newGo = (GameObject)Instantiate(CanvasGame.s.flagIconBluePrefab);
 			// The icon must be each slot's first child, because updateUI and clearUI read
@@ -42,6 +44,8 @@ namespace Zalritor
 		for (int i = 0; i < panelBlueTeam.childCount; i++)
 		{
 			playerInfoTxtsBlue[i] = panelBlueTeam.GetChild(i).GetComponent<Text>();
+			if (!playerInfoTxtsBlue[i])
+				continue;
 			playerInfoTxtsBlue[i].text = string.Empty;
 			GameObject newGo = (GameObject)Instantiate(CanvasGame.s.flagIconRedPrefab);
 			newGo.transform.SetParent(playerInfoTxtsBlue[i].transform, false);

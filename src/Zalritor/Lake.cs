@@ -54,6 +54,7 @@ namespace Zalritor{
 		void OnTriggerExit(Collider col){
 			if(col.transform.root.tag != "Player")	return;
 			if(col.transform.name != "NetSphere")	return;
+			if(!car)	return;
 			car.isInLake = false;
 		}
 		void FixedUpdate(){

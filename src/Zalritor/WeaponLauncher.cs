@@ -52,7 +52,7 @@ namespace Zalritor
 				nextFireTime = Time.time;
 				cAmmo--;
 				if(MuzzleColors.Length > 0){
-					if(gun.player.teamName == "blue"){
+					if(gun.player.teamName == "blue" || MuzzleColors.Length == 1){
 						Muzzle = MuzzleColors[0];
 					}else{
 						Muzzle = MuzzleColors[1];
@@ -94,7 +94,7 @@ namespace Zalritor
 				if(shellObj && distFromClient < 60){//shell tap
 					Vector3 dir013 = tf.up + tf.right;
 					Vector3 pos = tf.position + dir013 * 0.3f;
-					GameObject obj = Instantiate(shellObj, tf.position + dir013, Random.rotation) as GameObject;
+					GameObject obj = Instantiate(shellObj, pos, Random.rotation) as GameObject;
 					obj.transform.localScale = new Vector3(shellScale, shellScale, shellScale);
 					Rigidbody rbx = obj.GetComponent<Rigidbody>();
 					rbx.velocity = gun.rb.velocity;

@@ -225,7 +225,6 @@ public class mgCar : PlayerEntity
 		curSpeed = 0;
 		recordSpeed = 0;
 		isVehicle = true;
-	    emptyMass = rb.mass;
 		colorRenderers = Array.FindAll(GetComponentsInChildren<MeshRenderer>(), r => r.sharedMaterial != null && r.sharedMaterial.name.StartsWith("ColorMe"));
 
 		if(carType==CarType.Jet)
@@ -241,9 +240,9 @@ public class mgCar : PlayerEntity
 			exploderOrigWorldScale = exploderObj.transform.lossyScale;
 			exploderObj.tag = "Exploder";
 			exploderMeshOrientation = exploderObj.transform.localRotation;
-			// World-space offset of the exploder mesh from the car, captured at init and reapplied
-			// at the death position.
-			exploderObjLocalPos = exploderObj.transform.position-tf.position;
+			// Offset of the exploder mesh from the car along the car's axes, captured at init and
+			// turned with the car at the death position.
+			exploderObjLocalPos = tf.InverseTransformDirection(exploderObj.transform.position-tf.position);
 		}
 
 		// BUOYANCY:
@@ -269,6 +268,7 @@ public class mgCar : PlayerEntity
 			comTF.parent = tf;
 			comTF.localPosition = rb.centerOfMass;
 		}
+	    emptyMass = rb.mass;
 
 		throttleCoef *= g.topSpeedCoef;
 		netcar = tf.root.GetComponent<NetCar>();
@@ -339,7 +339,7 @@ public class mgCar : PlayerEntity
 
 		carSound = (CarSound) transform.GetComponent ("CarSound");
 
-		cockpit = tf.Find("Body").Find("Cockpit");
+		cockpit = tf.Find("Body/Cockpit");
 		if(cockpit)
 			cockpitCamPos = cockpit.Find("CockpitCamPos");
 
@@ -350,7 +350,7 @@ public class mgCar : PlayerEntity
             	throttle = 1;
 	            engineThrottle = 1;
 			}
-			else
+			else if(turboFX)
 				turboFX.SetActive(false);
         }
 	}
@@ -584,7 +584,7 @@ public class mgCar : PlayerEntity
 			exploderObj.SetActive(true);
 			exploderObj.transform.parent = null;
 			exploderObj.transform.localScale = exploderOrigWorldScale;
-			exploderObj.transform.position = deathPos+exploderObjLocalPos;
+			exploderObj.transform.position = deathPos+deathRot*exploderObjLocalPos;
 			exploderObj.transform.rotation = deathRot;
 			exploderObj.transform.Rotate(exploderMeshOrientation.eulerAngles);
 			// The freed mesh keeps the death velocity plus an upward kick of a third of the
@@ -1379,7 +1379,8 @@ public class mgCar : PlayerEntity
 
 	void OnCollisionEnter (Collision col)
 	{
-		if(!player.isClient)
+		cFramesSinceCol = 0;
+		if(player == null || !player.isClient)
 			return;
 
 		if(carType==CarType.Jet)

@@ -106,7 +106,7 @@ namespace Zalritor
 				showTeamColorBlastOnHit = true;
 				speed = Mathf.RoundToInt(speed * pentity.botBrain.bulletVelocityCoef);
 			}
-			if(player.isClient){
+			if(player.isClient && blueFX){
 				// Team lights are turned off on low average fps, below 50 for the client.
 				if(player.isClient && Game.s.fpsAvg < 50 || !player.isClient && Game.s.fpsAvg < 60){
 					blueFX.GetComponent<Light>().enabled = false;
@@ -197,14 +197,15 @@ namespace Zalritor
 	int cFrame;
 	public void impact(bool showTeamColorBlast = true)
 	{
-		// With one prefab, or when team colour is off, impactPrefab keeps its previous value,
-		// which may be unset.
+		// With one prefab, or when team colour is off, the first prefab is used.
 		if(showTeamColorBlast && impactPrefabs.Length > 1){
 			if(player.teamNameEnum == TeamName.Blue){
 				impactPrefab = impactPrefabs[0];
 			}else{
 				impactPrefab = impactPrefabs[1];
 			}
+		}else if(impactPrefabs.Length > 0){
+			impactPrefab = impactPrefabs[0];
 		}
 		if(impactPrefab){
 			GameObject obj = Instantiate(impactPrefab, tf.position, tf.rotation) as GameObject;
@@ -306,8 +307,8 @@ namespace Zalritor
 							_dmg = 0;
 						}else{
 							anyDamagesDone = true;
-							p.drivingCar.assignRecentHitInfo(tf.position - pentity.tf.position, velocity);
-							_dmg *= p.drivingCar.armorCoef;
+							p.curEntity.assignRecentHitInfo(tf.position - pentity.tf.position, velocity);
+							_dmg *= p.curEntity.armorCoef;
 						}
 						bool firedFromClient = false,
 							 firedFromBot = false;
@@ -510,7 +511,7 @@ namespace Zalritor
 						// by the local client or a bot; bot-on-bot hits are not dealt here.
 						if(player.isBot || (g.client != null && player == g.client)){
 								if(hitPlayer != null && (!player.isBot || !hitPlayer.isBot)){
-										if(hitPlayer.curEntity.isSpawnProtectable && hitPlayer.secsSinceKilled < g.spawnProtectionSecs){
+										if(hitPlayer.curEntity.isSpawnProtectable && !hitPlayer.isBot && hitPlayer.secsSinceKilled < g.spawnProtectionSecs){
 											g.inform("(Spawn Protected)");
 										}else if(hitPlayer.teamName == player.teamName){
 											if(hitPlayer.drivingCar != null && hitPlayer.drivingCar.isPickUp){

@@ -38,6 +38,14 @@ namespace Zalritor.Tests
             Until(() => bot.isActive, 5, "the bot's respawn");
             Assert.Equal(100, bot.health);
             Assert.Empty(Object.FindObjectsOfType<mgProjectile>());
+
+            // a red shooter whose launcher has one muzzle for both teams
+            WeaponLauncher launcher = bot.gun.weapons[0];
+            launcher.MuzzleColors = new[] { Host.CreatePrefab("Muzzle") };
+            bot.gun.aimPos = bot.transform.position + bot.transform.forward * 50;
+            launcher.shoot(bot.gun);
+            Assert.NotNull(GameObject.Find("Muzzle(Clone)"));
+            Assert.Single(Object.FindObjectsOfType<mgProjectile>());
             NoErrors();
         }
 
@@ -63,9 +71,19 @@ namespace Zalritor.Tests
             mgCar near = Bot("red", new Vector3(-4, 0.8f, -250));
             mgCar far = Bot("red", new Vector3(8, 0.8f, -250));
             mgCar mate = Bot("blue", new Vector3(0, 0.8f, -254));
+            // an enemy on foot, not in a car
+            GameObject foot = new GameObject("OnFoot");
+            foot.transform.position = new Vector3(4, 0.8f, -250);
+            foot.AddComponent<Rigidbody>().isKinematic = true;
+            PlayerEntity walker = foot.AddComponent<PlayerEntity>();
+            Player walkerPlayer = foot.AddComponent<Player>();
+            walkerPlayer.init(false, 99, 99, 0, true);
+            walkerPlayer.assignTeam("red");
+            G.botManager.bots.Add(walkerPlayer);
             Fire(Rocket(), Client, new Vector3(0, 1.4f, -250), new Vector3(0, 1.4f, 0)).explode();
             // -damage / (distance / 2 x 0.1): 4 at 4 -> 20, at 8 -> 10
             Assert.Equal(80, near.health, 0);
+            Assert.Equal(80, walker.health, 0);
             Assert.Equal(90, far.health, 0);
             Assert.Equal(100, mate.health);
 
@@ -114,6 +132,10 @@ namespace Zalritor.Tests
         {
             Play();
             GameObject bullet = Bullet();
+            // no team lights on this shot, fired while the frame rate is low
+            mgProjectile shot = bullet.GetComponent<mgProjectile>();
+            shot.blueFX = shot.redFX = null;
+            G.fpsAvg = 40;
             Vector3 at = new Vector3(0, 2, -150);
             Building house = Target("House", "Wall", at + Vector3.right * 20).AddComponent<Building>();
             ExplosiveMine mine = Target("Mine", "ExplosiveMine", at + Vector3.left * 20).AddComponent<ExplosiveMine>();
@@ -158,9 +180,13 @@ namespace Zalritor.Tests
             enemy.gameObject.tag = "Blood";
             enemy.gameObject.AddComponent<HitBox>();
             Vector3 at = new Vector3(0, 1.4f, -310);
+            // a freshly spawned bot is not protected; the freshly spawned client is, from a bot's shot
             Fire(bullet, Client, at, enemy.transform.position + Vector3.up * 0.6f);
             Host.RunFrames(5);
-            Assert.Equal(100, enemy.health);
+            Assert.Equal(96, enemy.health);
+            Fire(bullet, enemy.player, new Vector3(0, 1.4f, -285), car.transform.position + Vector3.up * 0.6f);
+            Host.RunFrames(5);
+            Assert.Equal(100, car.health);
             Assert.Contains("infoTxt(Clone): (Spawn Protected)", Screen());
 
             Host.RunSeconds(5);
@@ -172,7 +198,7 @@ namespace Zalritor.Tests
 
             Fire(bullet, Client, at, enemy.transform.position + Vector3.up * 0.6f);
             Host.RunFrames(5);
-            Assert.Equal(96, enemy.health);
+            Assert.Equal(92, enemy.health);
             Assert.Contains("infoTxt(Clone): -40", Screen());
             NoErrors();
         }

@@ -161,6 +161,12 @@ namespace Zalritor.Tests
             Assert.Equal(100 - car.curSpeed * 0.25f / 5, car.health, 1);
             Host.Frame();
             Assert.True(car.transform.position.z < 500 && car.curSpeed < 5, "stopped by the wall");
+
+            // a vehicle built bare, with no Rigidbody yet and no Body child
+            mgCar bare = new GameObject("Bare").AddComponent<mgCar>();
+            bare.init();
+            Assert.Equal(100, bare.rb.mass);
+            Assert.Null(bare.cockpit);
             NoErrors();
         }
 

@@ -20,6 +20,8 @@ namespace Zalritor.Tests
             StartServer();
             // saved with Windows line ends
             Host.SetResource("GameInfo", new TextAsset("ZalritorWars\r\n22\r\n2.2\r\nphp3\r\nhttp://127.0.0.1:" + port + "/\r\n"));
+            // a mode index stored for a display with more modes
+            PlayerPrefs.SetInt("ScreenResIndexPlusOneZalritorWars", 7);
             LoadSplash();
             Assert.Equal(new[] { "ZalritorWars", "22", "2.2", "php3" }, new[] { Game.title, Game.gameVersion, Game.displayVersion, Game.phpFolder });
             Assert.Equal("http://127.0.0.1:" + port + "/games/ZalritorWars/php3/", phpLogin.phpPath);
@@ -29,6 +31,8 @@ namespace Zalritor.Tests
             Assert.Equal(0.1f, Game.xpCoef, 5);
             Assert.Equal(new[] { 1280, 1600, 1920 }, Game.s.screenResolutions.Select(r => r.width));
             Assert.Equal(3, PlayerPrefs.GetInt("ScreenResIndexPlusOne" + "ZalritorWars"));
+            Game.s.applyPlayerPreferredScreenResolutionToFullScreen();
+            Assert.Equal(1920, UnityEngine.Screen.width);
             Assert.Contains("[TextArea] Welcome to ZalritorWars !", Screen());
             NoErrors();
         }
@@ -224,18 +228,30 @@ namespace Zalritor.Tests
             Assert.Contains("Speedy,12000,", Post("getLeaders.php", "127.0.0.9"));
             Assert.Equal(1, phpLogin.curLevel);
 
+            // each save calls its own callback once, whether or not the server is asked
+            int calls = 0;
+            Game.s.updateAndSaveClientXP(12000, () => calls++);
+            Assert.Equal(1, calls);
             phpLogin.isGuest = true;
-            Game.s.updateAndSaveClientXP(13000);
+            Game.s.updateAndSaveClientXP(13000, () => calls++);
             Host.RunFrames(2);
+            Assert.Equal(2, calls);
             Assert.Contains("You must Login to save XP!", Screen());
             phpLogin.isGuest = false;
 
             Game.isSinglePlayer = true;
-            Game.s.updateAndSaveClientXP(15000);
+            Game.s.updateAndSaveClientXP(15000, () => calls++);
+            Assert.Equal(3, calls);
             Assert.Equal(15000, PlayerPrefs.GetInt("xp"));
             Host.RunFrames(2);
             Assert.Contains("Speedy,12000,", Post("getLeaders.php", "127.0.0.9"));
             Assert.False(Game.s.savingData);
+            // a later save without a callback calls none of the earlier ones
+            Game.isSinglePlayer = false;
+            Game.s.updateAndSaveClientXP(16000);
+            Host.RunFrames(2);
+            Assert.Contains("Speedy,16000,", Post("getLeaders.php", "127.0.0.9"));
+            Assert.Equal(3, calls);
             NoErrors();
         }
 

@@ -194,6 +194,8 @@ namespace Zalritor.Tests
                 barn.SetActive(true);
                 mgCar car = GameObject.Find("PlayerCar").GetComponent<mgCar>();
                 car.passengerHoldZone = Obj("HoldZone", new Vector3(0, 1.2f, -1.5f), car.transform).transform;
+                // victims late in a long session
+                Victim.cID = 20;
                 near = MakeVictim(new Vector3(8, 1, -312));
                 far = MakeVictim(new Vector3(90, 1, -250));
                 Trigger("VictimEscapeZone", new Vector3(0, 2, -200), new Vector3(10, 4, 10));
@@ -203,12 +205,17 @@ namespace Zalritor.Tests
             Assert.Same(near.GetComponent<Player>(), client.passengers[0]);
             Assert.Equal(1001, client.rb.mass);
             Assert.Contains("infoTxtBottom(Clone): Get to the Airport!", Screen());
+            Assert.True(near.speed > 0 && far.speed > 0);
             Assert.Equal("Goal", far.GetComponent<PlayerEntity>().target.name);
             Assert.Same(Client, far.savior);
             // full: no second passenger, none twice
             Assert.False(client.addPassenger(far.GetComponent<Player>()));
             Assert.False(client.addPassenger(near.GetComponent<Player>()));
             Assert.False(client.removePassenger(far.GetComponent<Player>()));
+            // a leap that ends at the full hold leaves the victim colliding again
+            far.jumpTowardHoldZone();
+            far.enterHoldZone(client.passengerHoldZone);
+            Assert.True(far.rb.detectCollisions);
 
             Host.HoldKey(KeyCode.W);
             Host.RunSeconds(1);
@@ -237,7 +244,9 @@ namespace Zalritor.Tests
         [Fact]
         public void Hud_BotNametags_ShownForTeammatesAndBriefly_ForEnemies_InfotagSlotsWithFlagIcons()
         {
-            Play();
+            // the red team panel also holds a child without a Text
+            Scene("Hud", () => Obj("Header", Vector3.zero, GameObject.Find("PanelRedTeam").transform));
+            Play("Hud");
             mgCar red = Bot("red", new Vector3(-5, 0.8f, -290), 0, true);
             mgCar blue = Bot("blue", new Vector3(5, 0.8f, -290), 0, true);
             red.startFreezeMode();
