@@ -1362,11 +1362,11 @@ namespace Zalritor
                 if (arenaMode == ArenaMode.CaptureTheFlag)
                 {
                     dropAllFlags();
+                }
 
-                    if (arenaMode == ArenaMode.TeamDeathMatch)
-                    {
-                        canvasGame.showPanelTeamInfo(true);
-                    }
+                if (arenaMode == ArenaMode.TeamDeathMatch)
+                {
+                    canvasGame.showPanelTeamInfo(true);
                 }
 
                 gameManager.sortedPlayerList = null;
