@@ -152,13 +152,13 @@ namespace Zalritor
 			{
 				return;
 			}
-			bool flag = Input.GetKey(KeyCode.RightShift) || Input.GetKey(KeyCode.LeftShift);
-			if (!holdingShiftDown && flag)
+			bool shiftHeld = Input.GetKey(KeyCode.RightShift) || Input.GetKey(KeyCode.LeftShift);
+			if (!holdingShiftDown && shiftHeld)
 			{
 				holdingShiftDown = true;
 				updateRoomListing();
 			}
-			else if (!flag && holdingShiftDown)
+			else if (!shiftHeld && holdingShiftDown)
 			{
 				holdingShiftDown = false;
 				updateRoomListing();
@@ -216,17 +216,17 @@ namespace Zalritor
 			}
 			if (showTotalPlayers > 0)
 			{
-				string text = "Players";
+				string playersWord = "Players";
 				if (showTotalPlayers == 1)
 				{
-					text = "Player";
+					playersWord = "Player";
 				}
-				string text2 = "Rooms";
+				string roomsWord = "Rooms";
 				if (showTotalRooms == 1)
 				{
-					text2 = "Room";
+					roomsWord = "Room";
 				}
-				splashUI.playersRoomsTxt.text = showTotalPlayers + " " + text + "\n" + showTotalRooms + " " + text2;
+				splashUI.playersRoomsTxt.text = showTotalPlayers + " " + playersWord + "\n" + showTotalRooms + " " + roomsWord;
 			}
 			else
 			{
@@ -243,45 +243,44 @@ namespace Zalritor
 			{
 				return;
 			}
-			int num = 0;
-			string[] array = leaders;
-			foreach (string text in array)
+			int rank = 0;
+			foreach (string entry in leaders)
 			{
 				// At most 199 rows are built; the counter is raised before the check, so rank
 				// numbers start at 1.
-				if (++num > 199)
+				if (++rank > 199)
 				{
 					break;
 				}
 				// Each entry reads name,xp,country; an entry without a comma is skipped, and one
 				// with exactly two fields has no country, so it gets the "XX" flag below.
-				if (text.Split(',').Length > 1)
+				if (entry.Split(',').Length > 1)
 				{
-					string text2 = (text.Split(',').Length > 2) ? text.Split(',')[2] : string.Empty;
-					string text3 = text.Split(',')[0];
+					string countryCode = (entry.Split(',').Length > 2) ? entry.Split(',')[2] : string.Empty;
+					string leaderName = entry.Split(',')[0];
 					Sprite sprite = null;
 					if (countryDetection != null)
 					{
-						sprite = countryDetection.LoadFlagSprite(text2);
+						sprite = countryDetection.LoadFlagSprite(countryCode);
 						if (sprite == null)
 						{
 							// An unknown country code falls back to the "XX" flag.
 							sprite = countryDetection.LoadFlagSprite("XX");
 						}
 					}
-					GameObject gameObject = UnityEngine.Object.Instantiate(splashUI.leaderBtnPrefab) as GameObject;
+					GameObject row = Instantiate(splashUI.leaderBtnPrefab);
 					if (sprite != null)
 					{
-						gameObject.transform.Find("Image_Flag").GetComponent<Image>().sprite = sprite;
+						row.transform.Find("Image_Flag").GetComponent<Image>().sprite = sprite;
 					}
-					gameObject.transform.Find("Text_Rank").GetComponent<Text>().text = string.Empty + num;
-					gameObject.transform.Find("Text_Name").GetComponent<Text>().text = text3;
+					row.transform.Find("Text_Rank").GetComponent<Text>().text = string.Empty + rank;
+					row.transform.Find("Text_Name").GetComponent<Text>().text = leaderName;
 					// Stored xp is scaled by Game.xpCoef for display, but the level is computed
 					// from the unscaled value.
-					int num2 = Mathf.FloorToInt(Game.xpCoef * int.Parse(text.Split(',')[1]));
-					gameObject.transform.Find("Text_XP").GetComponent<Text>().text = mgExtensions.commas(num2);
-					gameObject.transform.Find("Text_Level").GetComponent<Text>().text = string.Empty + Game.calcLevel(int.Parse(text.Split(',')[1]));
-					gameObject.transform.SetParent(splashUI.leaderBtnsParentTF, false);
+					int scaledXP = Mathf.FloorToInt(Game.xpCoef * int.Parse(entry.Split(',')[1]));
+					row.transform.Find("Text_XP").GetComponent<Text>().text = mgExtensions.commas(scaledXP);
+					row.transform.Find("Text_Level").GetComponent<Text>().text = string.Empty + Game.calcLevel(int.Parse(entry.Split(',')[1]));
+					row.transform.SetParent(splashUI.leaderBtnsParentTF, false);
 				}
 			}
 		}
@@ -297,9 +296,8 @@ namespace Zalritor
 		}
 		private void updateRoomListing()
 		{
-			int num = PhotonNetwork.GetRoomList().Length;
-			int num2 = 0;
-			int num3 = 0;
+			int roomCount = 0;
+			int availableRoomCount = 0;
 			showTotalPlayers = 0;
 			// Every existing button starts out as unaccounted; getRoomBtn removes each one it
 			// reuses, and cleanRoomBtns destroys what is left, so rooms that vanished or were
@@ -310,7 +308,6 @@ namespace Zalritor
 			{
 				showTotalPlayers += roomInfo.PlayerCount;
 				string roomName = roomInfo.Name;
-				int num4 = 0;
 				// A room is skipped once its countdown is under 11, so a race about to start is
 				// not offered; the value is unboxed via double because it arrives as a double, and
 				// a direct int cast would throw.
@@ -318,25 +315,24 @@ namespace Zalritor
 				{
 					// Skipped rooms are never accounted, so their buttons are destroyed at the end
 					// of the pass.
-					int num5 = (int)(double)roomInfo.CustomProperties["countdownToRace"];
-					if (num5 < 11)
+					int countdownToRace = (int)(double)roomInfo.CustomProperties["countdownToRace"];
+					if (countdownToRace < 11)
 					{
 						continue;
 					}
 				}
-				int num6 = 0;
-				int num7 = 0;
+				int roomNetVersion = 0;
 				if (roomInfo.CustomProperties["netVersion"] != null)
 				{
-					num6 = (int)roomInfo.CustomProperties["netVersion"];
+					roomNetVersion = (int)roomInfo.CustomProperties["netVersion"];
 				}
 				else
 				{
-					num6 = Game.netVersion;
+					roomNetVersion = Game.netVersion;
 				}
 				// Rooms from a newer network version are hidden; a room without the property is
 				// treated as this client's version and stays listed.
-				if (num6 > Game.netVersion)
+				if (roomNetVersion > Game.netVersion)
 				{
 					continue;
 				}
@@ -357,48 +353,45 @@ namespace Zalritor
 				{
 					thisRoomMinLevel = (int)roomInfo.CustomProperties["minLevel"];
 				}
-				num2++;
-				num3++;
+				roomCount++;
+				availableRoomCount++;
 				string roomMapName = (string)roomInfo.CustomProperties["levelName"];
-				string text;
 				if (menuMode == "Find")
 				{
-					text = (roomInfo.CustomProperties["roomNicknames"] as string);
-					if (text != null)
+					string roomNicknames = roomInfo.CustomProperties["roomNicknames"] as string;
+					if (roomNicknames != null)
 					{
-						string[] array = text.Split(",".ToCharArray());
-						string[] array2 = array;
-						foreach (string playerName in array2)
+						foreach (string playerName in roomNicknames.Split(",".ToCharArray()))
 						{
-							if (!(playerName == string.Empty))
+							if (playerName != string.Empty)
 							{
-								string text2 = (thisRoomMinLevel == -1) ? string.Empty : (" Min:" + thisRoomMinLevel);
-								string text3 = (thisRoomMaxLevel == -1) ? string.Empty : (" Max:" + thisRoomMaxLevel);
+								string minLevelTxt = (thisRoomMinLevel == -1) ? string.Empty : (" Min:" + thisRoomMinLevel);
+								string maxLevelTxt = (thisRoomMaxLevel == -1) ? string.Empty : (" Max:" + thisRoomMaxLevel);
 								// In Find mode there is one button per player name in the room,
 								// and getRoomBtn tells them apart by matching Text_Players.
-								Button component = getRoomBtn(roomInfo.Name, roomMapName, text2 + text3, playerName).GetComponent<Button>();
+								Button roomBtn = getRoomBtn(roomInfo.Name, roomMapName, minLevelTxt + maxLevelTxt, playerName).GetComponent<Button>();
 								// Buttons are reused on every refresh, so old listeners must be
 								// removed first or one click would join several times.
-								component.onClick.RemoveAllListeners();
-								Text component2 = component.transform.Find("Text_Mode").GetComponent<Text>();
+								roomBtn.onClick.RemoveAllListeners();
+								Text modeTxt = roomBtn.transform.Find("Text_Mode").GetComponent<Text>();
 								// A room whose minimum level is above the player's level stays
 								// listed but disabled; -1 means no limit, because every level
 								// passes a -1 check.
 								if (phpLogin.curLevel < thisRoomMinLevel)
 								{
-									component.interactable = false;
+									roomBtn.interactable = false;
 									continue;
 								}
 								// A room counts as full at MaxPlayers - 2, as in the lobby list
 								// below.
 								if (roomInfo.PlayerCount >= roomInfo.MaxPlayers - 2)
 								{
-									component2.text = "[FULL]";
-									component.interactable = false;
+									modeTxt.text = "[FULL]";
+									roomBtn.interactable = false;
 									continue;
 								}
-								component.interactable = true;
-								component.onClick.AddListener(delegate
+								roomBtn.interactable = true;
+								roomBtn.onClick.AddListener(delegate
 								{
 									joinRoom(roomName, roomMapName, thisRoomMinLevel, thisRoomMaxLevel);
 								});
@@ -408,59 +401,59 @@ namespace Zalritor
 				}
 				else
 				{
-					text = ((thisRoomMinLevel == -1) ? string.Empty : (" Min:" + thisRoomMinLevel));
-					string text4 = (thisRoomMaxLevel == -1) ? string.Empty : (" Max:" + thisRoomMaxLevel);
-					Button component3 = getRoomBtn(roomInfo.Name, roomMapName, text + text4).GetComponent<Button>();
-					component3.onClick.RemoveAllListeners();
-					Text component4 = component3.transform.Find("Text_Players").GetComponent<Text>();
+					string minLevelTxt = (thisRoomMinLevel == -1) ? string.Empty : (" Min:" + thisRoomMinLevel);
+					string maxLevelTxt = (thisRoomMaxLevel == -1) ? string.Empty : (" Max:" + thisRoomMaxLevel);
+					Button roomBtn = getRoomBtn(roomInfo.Name, roomMapName, minLevelTxt + maxLevelTxt).GetComponent<Button>();
+					roomBtn.onClick.RemoveAllListeners();
+					Text playersTxt = roomBtn.transform.Find("Text_Players").GetComponent<Text>();
 					if (phpLogin.curLevel < thisRoomMinLevel)
 					{
 						// Capacity is shown as MaxPlayers - 2, so with MaxPlayers 10 a room with 3
 						// players reads "3 / 8" and turns full at 8.
-						component4.text = string.Concat(roomInfo.PlayerCount, " / ", roomInfo.MaxPlayers - 2);
-						component3.interactable = false;
+						playersTxt.text = roomInfo.PlayerCount + " / " + (roomInfo.MaxPlayers - 2);
+						roomBtn.interactable = false;
 					}
 					else if (roomInfo.PlayerCount >= roomInfo.MaxPlayers - 2)
 					{
-						component4.text = "[FULL]";
-						component3.interactable = false;
+						playersTxt.text = "[FULL]";
+						roomBtn.interactable = false;
 					}
 					else
 					{
-						component4.text = string.Concat(roomInfo.PlayerCount, " / ", roomInfo.MaxPlayers - 2);
-						component3.interactable = true;
-						component3.onClick.AddListener(delegate
+						playersTxt.text = roomInfo.PlayerCount + " / " + (roomInfo.MaxPlayers - 2);
+						roomBtn.interactable = true;
+						roomBtn.onClick.AddListener(delegate
 						{
 							joinRoom(roomName, roomMapName, thisRoomMinLevel, thisRoomMaxLevel);
 						});
 					}
 				}
 			}
-			prevRoomCount = num2;
-			prevAvailableRoomCount = num3;
-			showTotalRooms = num2;
+			prevRoomCount = roomCount;
+			prevAvailableRoomCount = availableRoomCount;
+			showTotalRooms = roomCount;
 			// The create button appears only after more than three refreshes; since updateGUI runs
 			// once a second, that is about four seconds after the splash starts.
 			if (menuMode == "Lobby" && cGUIupdate > 3)
 			{
-				GameObject gameObject;
+				GameObject createBtn;
 				// Holding Shift in the editor turns the create button into a private one; Update
 				// refreshes the list on every Shift press and release so the label follows.
 				if (Application.isEditor && holdingShiftDown)
 				{
 					chosenRoomIsPrivate = true;
-					gameObject = getRoomBtn("[ CREATE PRIVATE ]", string.Empty, string.Empty);
+					createBtn = getRoomBtn("[ CREATE PRIVATE ]", string.Empty, string.Empty);
 				}
 				else
 				{
 					chosenRoomIsPrivate = false;
-					gameObject = getRoomBtn("[ CREATE NEW ]", string.Empty, string.Empty);
+					createBtn = getRoomBtn("[ CREATE NEW ]", string.Empty, string.Empty);
 				}
 				// It is moved last so the create button always sits below the room buttons.
-				gameObject.transform.SetAsLastSibling();
-				gameObject.transform.Find("Text_Players").GetComponent<Text>().text = string.Empty;
-				gameObject.GetComponent<Button>().onClick.RemoveAllListeners();
-				gameObject.GetComponent<Button>().onClick.AddListener(delegate
+				createBtn.transform.SetAsLastSibling();
+				createBtn.transform.Find("Text_Players").GetComponent<Text>().text = string.Empty;
+				createBtn.GetComponent<Button>().onClick.RemoveAllListeners();
+				createBtn.GetComponent<Button>().onClick.AddListener(delegate
 				{
 					setTab("CreateRoom");
 				});
@@ -470,15 +463,15 @@ namespace Zalritor
 		public void createRoom(int mapIndex)
 		{
 			// mapIndex must be a valid index into Game.levelNames.
-			string text = Game.levelNames[mapIndex];
+			string mapName = Game.levelNames[mapIndex];
 			// An empty name gets a random "Room NNNN" name between 1000 and 9998.
 			if (newRoomName.Length == 0)
 			{
 				newRoomName = "Room " + UnityEngine.Random.Range(1000, 9999);
 			}
 			chosenRoomName = newRoomName;
-			Game.chosenMapName = text;
-			chosenMapName = text;
+			Game.chosenMapName = mapName;
+			chosenMapName = mapName;
 			pIsHost = true;
 			if (g.hasGarage)
 			{
@@ -491,9 +484,9 @@ namespace Zalritor
 		}
 		private void cleanRoomBtns()
 		{
-			foreach (GameObject item in roomBtnsNotAccountedFor)
+			foreach (GameObject roomBtn in roomBtnsNotAccountedFor)
 			{
-				UnityEngine.Object.Destroy(item);
+				Destroy(roomBtn);
 			}
 		}
 		private GameObject accountRoomBtn(GameObject roomChild)
@@ -510,36 +503,35 @@ namespace Zalritor
 		/// </summary>
 		private GameObject getRoomBtn(string roomName, string levelName, string levelTxt, string playerName = "")
 		{
-			// The loop variable is a child button, not the parent transform.
-			foreach (Transform roomBtnsParentTF in splashUI.roomBtnsParentTF)
+			foreach (Transform roomBtn in splashUI.roomBtnsParentTF)
 			{
-				if (roomBtnsParentTF.Find("Text_Room").GetComponent<Text>().text != roomName)
+				if (roomBtn.Find("Text_Room").GetComponent<Text>().text != roomName)
 				{
 					continue;
 				}
 				if (playerName.Length == 0)
 				{
-					return accountRoomBtn(roomBtnsParentTF.gameObject);
+					return accountRoomBtn(roomBtn.gameObject);
 				}
-				if (roomBtnsParentTF.Find("Text_Players").GetComponent<Text>().text == playerName)
+				if (roomBtn.Find("Text_Players").GetComponent<Text>().text == playerName)
 				{
-					return accountRoomBtn(roomBtnsParentTF.gameObject);
+					return accountRoomBtn(roomBtn.gameObject);
 				}
 			}
-			GameObject gameObject = UnityEngine.Object.Instantiate(splashUI.roomBtnPrefab);
-			gameObject.transform.Find("Text_Room").GetComponent<Text>().text = roomName;
+			GameObject newBtn = Instantiate(splashUI.roomBtnPrefab);
+			newBtn.transform.Find("Text_Room").GetComponent<Text>().text = roomName;
 			if (playerName.Length > 0)
 			{
-				gameObject.transform.Find("Text_Players").GetComponent<Text>().text = playerName;
+				newBtn.transform.Find("Text_Players").GetComponent<Text>().text = playerName;
 			}
-			gameObject.transform.Find("Text_Map").GetComponent<Text>().text = levelName;
-			gameObject.transform.Find("Text_Mode").GetComponent<Text>().text = levelTxt;
-			gameObject.transform.SetParent(splashUI.roomBtnsParentTF, false);
-			if (gameObject.gameObject.GetComponent<PointerEventsController>() == null)
+			newBtn.transform.Find("Text_Map").GetComponent<Text>().text = levelName;
+			newBtn.transform.Find("Text_Mode").GetComponent<Text>().text = levelTxt;
+			newBtn.transform.SetParent(splashUI.roomBtnsParentTF, false);
+			if (newBtn.GetComponent<PointerEventsController>() == null)
 			{
-				gameObject.gameObject.AddComponent<PointerEventsController>();
+				newBtn.AddComponent<PointerEventsController>();
 			}
-			return accountRoomBtn(gameObject);
+			return accountRoomBtn(newBtn);
 		}
 		private void joinRoom(string _roomName, string _chosenMapName, int _roomMinLevel, int _roomMaxLevel)
 		{
@@ -621,7 +613,6 @@ namespace Zalritor
 			{
 				return;
 			}
-			int num = 110;
 			GUI.skin.textArea.alignment = TextAnchor.UpperLeft;
 			GUI.skin.verticalScrollbar.fixedWidth = 15f;
 			GUI.skin.label.fixedHeight = 0f;
@@ -633,7 +624,6 @@ namespace Zalritor
 			{
 				if (!Game.curChoiceLocked)
 				{
-					Rect position;
 					// The bucks and plus/minus styles are set up once, on the first garage draw.
 					if (!guiInited)
 					{
@@ -652,60 +642,57 @@ namespace Zalritor
 					GUI.Label(new Rect(0f, 0f, 1060f, 600f), statsBG);
 					GUI.Label(new Rect(motorBucksLabelPos.x + 20f, motorBucksLabelPos.y - 35f, 300f, 100f), carName);
 					GUI.Label(new Rect(motorBucksLabelPos.x, motorBucksLabelPos.y, 300f, 100f), "$" + phpLogin.curMotorBucks, style_bigBucks);
-					int num2 = 0;
-					int num3 = 0;
-					int[] array = new int[Game.totalUpgrades];
+					int[] levels = new int[Game.totalUpgrades];
 					// Upgrade levels are kept in PlayerPrefs, keyed as login.carNum.statIndex with
 					// statIndex from 1; a missing key reads as 0.
-					for (num3 = 1; num3 <= Game.totalUpgrades; num3++)
+					for (int stat = 1; stat <= Game.totalUpgrades; stat++)
 					{
-						string key = phpLogin.formLogin + "." + Game.chosenCarNum + "." + num3;
-						array[num3 - 1] = PlayerPrefs.GetInt(key);
-						if (array[num3 - 1] > 0)
+						string key = phpLogin.formLogin + "." + Game.chosenCarNum + "." + stat;
+						levels[stat - 1] = PlayerPrefs.GetInt(key);
+						if (levels[stat - 1] > 0)
 						{
 							playerHasUpgradedBefore = true;
 						}
 					}
-					for (num3 = 1; num3 <= Game.totalUpgrades; num3++)
+					for (int stat = 1; stat <= Game.totalUpgrades; stat++)
 					{
-						string key2 = phpLogin.formLogin + "." + Game.chosenCarNum + "." + num3;
-						int num4 = array[num3 - 1];
-						num2 = num4;
+						string key = phpLogin.formLogin + "." + Game.chosenCarNum + "." + stat;
+						int level = levels[stat - 1];
 						// statsDots needs maxUpgradeLevelPerStat + 1 entries, one per level
 						// including 0.
-						Texture image = statsDots[num2];
-						position = new Rect(statsDotsPosStart.x, statsDotsPosStart.y + (float)(num3 - 1) * statsDotsYspace, statsDotsDim.x, statsDotsDim.y);
+						Texture image = statsDots[level];
+						Rect position = new Rect(statsDotsPosStart.x, statsDotsPosStart.y + (stat - 1) * statsDotsYspace, statsDotsDim.x, statsDotsDim.y);
 						GUI.Label(position, image);
 						position.y -= 10f;
 						position.x += statsDotsDim.x - 10f;
 						// The cost is the price of the next level; selling refunds
 						// costForUpgrade(level - 1), the price that was paid for the current
 						// level, so buying and then selling returns the full amount.
-						int num5 = Game.costForUpgrade(num2);
-						int num6 = 0;
-						if (num2 > 0)
+						int cost = Game.costForUpgrade(level);
+						int refund = 0;
+						if (level > 0)
 						{
-							num6 = Game.costForUpgrade(num2 - 1);
+							refund = Game.costForUpgrade(level - 1);
 						}
-						string text = "$" + num5;
-						if (num2 >= Game.maxUpgradeLevelPerStat)
+						string costTxt = "$" + cost;
+						if (level >= Game.maxUpgradeLevelPerStat)
 						{
-							text = "Maxed";
+							costTxt = "Maxed";
 						}
-						GUI.Label(position, text, style_smallBucks);
-						Rect position2 = new Rect(position.x + minusBtnPos.x, position.y + minusBtnPos.y, statsBtnMinusOV.width, statsBtnMinusOV.height);
-						if (num4 > 0 && GUI.Button(position2, string.Empty, style_minus))
+						GUI.Label(position, costTxt, style_smallBucks);
+						Rect minusRect = new Rect(position.x + minusBtnPos.x, position.y + minusBtnPos.y, statsBtnMinusOV.width, statsBtnMinusOV.height);
+						if (level > 0 && GUI.Button(minusRect, string.Empty, style_minus))
 						{
-							PlayerPrefs.SetInt(key2, num4 - 1);
-							phpLogin.curMotorBucks += num6;
+							PlayerPrefs.SetInt(key, level - 1);
+							phpLogin.curMotorBucks += refund;
 						}
-						Rect position3 = new Rect(position2.x + position2.width, position2.y, statsBtnPlusOV.width, statsBtnPlusOV.height);
+						Rect plusRect = new Rect(minusRect.x + minusRect.width, minusRect.y, statsBtnPlusOV.width, statsBtnPlusOV.height);
 						// Buying needs enough money and a stat below the cap; GUI.Button is
 						// evaluated last so the button is not drawn at all when those fail.
-						if (phpLogin.curMotorBucks >= num5 && num2 < Game.maxUpgradeLevelPerStat && GUI.Button(position3, string.Empty, style_plus))
+						if (phpLogin.curMotorBucks >= cost && level < Game.maxUpgradeLevelPerStat && GUI.Button(plusRect, string.Empty, style_plus))
 						{
-							PlayerPrefs.SetInt(key2, num4 + 1);
-							phpLogin.curMotorBucks -= num5;
+							PlayerPrefs.SetInt(key, level + 1);
+							phpLogin.curMotorBucks -= cost;
 						}
 					}
 				}
@@ -735,11 +722,11 @@ namespace Zalritor
 			}
 			if (!loadingLevel && g.isInLobby)
 			{
-				Rect position4 = new Rect(lobbyX * (float)Screen.width, Screen.height / 2 - lobbyHeight / 2f + 50f, lobbyWidth, lobbyHeight);
-				GUILayout.BeginArea(position4);
+				Rect lobbyRect = new Rect(lobbyX * Screen.width, Screen.height / 2 - lobbyHeight / 2f + 50f, lobbyWidth, lobbyHeight);
+				GUILayout.BeginArea(lobbyRect);
 				GUILayout.Space(5f);
 				GUILayout.BeginHorizontal();
-				GUILayout.Label(string.Empty, GUILayout.Width(num));
+				GUILayout.Label(string.Empty, GUILayout.Width(leftColWidth));
 				GUILayout.EndHorizontal();
 				GUILayout.EndArea();
 			}
@@ -770,9 +757,9 @@ namespace Zalritor
 			{
 				chosenMapName = mapName;
 				loadingLevel = true;
-				if ((bool)SplashUI.s)
+				if (SplashUI.s)
 				{
-					if ((bool)SplashUI.s.panel_RoomListing)
+					if (SplashUI.s.panel_RoomListing)
 					{
 						SplashUI.s.panel_RoomListing.SetActive(false);
 					}
@@ -800,8 +787,7 @@ namespace Zalritor
 				}
 				else
 				{
-					string text = www.text;
-					leaders = text.Split('~');
+					leaders = www.text.Split('~');
 					updateLeadersPanel();
 				}
 				www.Dispose();
