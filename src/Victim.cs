@@ -328,10 +328,10 @@ public class Victim : MonoBehaviour, IPassenger {
 	/// When re-enabling physics with a delay, collisions stay in their current state until the
 	/// Invoke fires, so the victim does not collide with the vehicle it is leaving.
 	/// </summary>
-	void setPhysicsActive(bool _bool, float detectCollisionsDelay=0) {
-		physicsActive = _bool;
+	void setPhysicsActive(bool active, float detectCollisionsDelay=0) {
+		physicsActive = active;
 		rb.isKinematic = !physicsActive;
-		if ( _bool && detectCollisionsDelay > 0 ) {
+		if ( active && detectCollisionsDelay > 0 ) {
 			Invoke("delayedCollisionsActivate", detectCollisionsDelay);
 		} else {
 			rb.detectCollisions = physicsActive;

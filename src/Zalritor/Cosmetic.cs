@@ -13,8 +13,7 @@ namespace Zalritor {
 
         void Start() {
             if (Game.s.isInGarage) {
-                object anObject = FindObjectOfType(typeof(MainMenu)) as MainMenu;
-                (anObject as MainMenu).carName = typeName;
+                (FindObjectOfType(typeof(MainMenu)) as MainMenu).carName = typeName;
             }
         }
 

@@ -1518,17 +1518,17 @@ namespace Zalritor
             Debug.LogError("TODO: StartRace()");
         }
 
-        public void showChildren(Transform t, bool _bool)
+        public void showChildren(Transform t, bool show)
         {
             if (t == null)
             {
                 return;
             }
 
-             showChildren(t.gameObject, _bool);
+             showChildren(t.gameObject, show);
         }
 
-        public void showChildren(GameObject obj, bool _bool)
+        public void showChildren(GameObject obj, bool show)
         {
             if(obj == null)
             {
@@ -1537,12 +1537,12 @@ namespace Zalritor
             
             if (obj.GetComponent<Renderer>())
             {
-                obj.GetComponent<Renderer>().enabled = _bool;
+                obj.GetComponent<Renderer>().enabled = show;
             }
 
             if (obj.GetComponent<Collider>())
             {
-                obj.GetComponent<Collider>().enabled = _bool;
+                obj.GetComponent<Collider>().enabled = show;
             }
 
             for (int i = 0; i < obj.transform.childCount; i++)
@@ -1551,7 +1551,7 @@ namespace Zalritor
                 Renderer parentRenderer = _parent.GetComponent<Renderer>();
                 if (parentRenderer)
                 {
-                    parentRenderer.enabled = _bool;
+                    parentRenderer.enabled = show;
                 }
 
                 for (int j = 0; j < _parent.transform.childCount; j++)
@@ -1560,7 +1560,7 @@ namespace Zalritor
                     Renderer childRenderer = _child.GetComponent<Renderer>();
                     if (childRenderer)
                     {
-                        childRenderer.enabled = _bool;
+                        childRenderer.enabled = show;
                     }
                 }
             }
@@ -1862,7 +1862,7 @@ namespace Zalritor
                 float timeNow = Time.realtimeSinceStartup;
                 if (timeNow > fpsLastInterval + updateInterval)
                 {
-                    fps = (int)Mathf.FloorToInt((float)fpsFrames / (timeNow - fpsLastInterval));
+                    fps = Mathf.FloorToInt(fpsFrames / (timeNow - fpsLastInterval));
                     fpsFrames = 0;
                     fpsLastInterval = timeNow;
 

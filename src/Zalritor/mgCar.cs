@@ -404,7 +404,6 @@ public class mgCar : PlayerEntity
 			int carColor = PlayerPrefs.GetInt(phpLogin.formLogin+"-carColor"+typeNum);
 			if(carColor>0)
 			{
-				MainMenu mm = FindObjectOfType(typeof(MainMenu)) as MainMenu;
 				MainMenu.carColorChoice = MainMenu.carColorChoices[carColor-1];
 				assignColor(MainMenu.carColorChoice);
             }
