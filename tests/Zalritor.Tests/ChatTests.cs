@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Zalritor.Tests
 {
-    // Job 3: the lobby chat; other players' clients talk to the server from addresses of their own.
+    // The lobby chat; other players' clients talk to the server from addresses of their own.
     public class ChatTests : GameTestBase
     {
         const string OtherIP = "127.0.0.2", PalIP = "127.0.0.3";

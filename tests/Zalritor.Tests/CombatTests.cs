@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Zalritor.Tests
 {
-    // Job 15: WeaponLauncher and mgProjectile in the example's map.
+    // WeaponLauncher and mgProjectile in the example's map.
     public class CombatTests : MapTestBase
     {
         // A shot of the prefab from a player, as WeaponLauncher.shoot fires it.

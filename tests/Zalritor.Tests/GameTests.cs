@@ -69,7 +69,7 @@ namespace Zalritor.Tests
         }
     }
 
-    // Jobs 11, 12 and 14: the single-player map and its rounds, driving, capture the flag.
+    // The single-player map and its rounds, driving, capture the flag.
     public class GameTests : MapTestBase
     {
         [Fact]
@@ -319,7 +319,7 @@ namespace Zalritor.Tests
             Place(car, new Vector3(0, 0.8f, 340));
             Host.HoldKey(KeyCode.W);
             Until(() => car.flagAttached, 2, "the red flag");
-            // offline the client's capture is the first commit's TODO
+            // offline the client's capture is still a TODO
             Place(car, new Vector3(0, 0.8f, -330), 180);
             Until(() => Host.Logs.Contains("TODO:  Need flagWon implementation for single player!"), 2, "the home base");
             Assert.Equal(0, G.teamBlueFlags);

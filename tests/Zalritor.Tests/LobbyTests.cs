@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Zalritor.Tests
 {
-    // Jobs 1, 2, 9 and 10: start-up, accounts, the main menu controller, saving XP.
+    // Start-up, accounts, the main menu controller, saving XP.
     public class LobbyTests : GameTestBase
     {
         static string Info() { return SplashUI.s.txtPlayerInfo.text; }

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Zalritor.Tests
 {
-    // Jobs 4-8: the room list, creating a room, leaders and news, the garage, the profile tab.
+    // The room list, creating a room, leaders and news, the garage, the profile tab.
     public class RoomTests : GameTestBase
     {
         static Hashtable Props(params object[] kv)

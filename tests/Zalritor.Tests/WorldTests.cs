@@ -7,7 +7,7 @@ using Object = UnityEngine.Object;
 
 namespace Zalritor.Tests
 {
-    // Jobs 13, 16, 17 and 18: jets, races, rescues and the HUD and world parts, in the example's map
+    // Jets, races, rescues and the HUD and world parts, in the example's map
     // with the parts each needs built in.
     public class WorldTests : MapTestBase
     {
